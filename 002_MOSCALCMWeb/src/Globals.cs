@@ -49,6 +49,52 @@ namespace MOSCA_LCM_Web
             return decryptedResult;
         }
 
+        public static string AdminUser()
+        {
+            string mosca_folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"\";
+            IniFile objIni = new IniFile(mosca_folder + "MOSCA_LCM_Web.ini");
+            return objIni.IniReadValue("Credentials", "AdminUser");
+        }
+
+        public static string UserUser()
+        {
+            string mosca_folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"\";
+            IniFile objIni = new IniFile(mosca_folder + "MOSCA_LCM_Web.ini");
+            return objIni.IniReadValue("Credentials", "UserUser");
+        }
+
+        public static string JWTKey()
+        {
+            string decryptedResult;
+            string mosca_folder = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"\";
+            IniFile objIni = new IniFile(mosca_folder + "MOSCA_LCM_Web.ini");
+            string encryptedResult = objIni.IniReadValue("Credentials", "JWTKey");
+            decryptedResult = RC4(FromHexDump(encryptedResult), "RC4_KEY_PLACEHOLDER");    // Twice because of the second encryption with the known key
+            decryptedResult = RC4(FromHexDump(decryptedResult), "RC4_KEY_PLACEHOLDER");
+            return decryptedResult;
+        }
+
+        // Key for the credentials in WriteSettings.ini: the host name
+        public static string PL()
+        {
+            return System.Net.Dns.GetHostName();
+        }
+
+        public static bool EMCAPIEnabled()
+        {
+            return Startup.Configuration.GetSection("Security:EMCAPIEnabled").Value == "1";
+        }
+
+        public static string EncryptS(string plain, string key)
+        {
+            return ToHexDump(RC4(plain, key));
+        }
+
+        public static string DecryptS(string cipher, string key)
+        {
+            return RC4(FromHexDump(cipher), key);
+        }
+
         public static string RC4(string input, string key)
         {
             System.Text.StringBuilder result = new System.Text.StringBuilder();

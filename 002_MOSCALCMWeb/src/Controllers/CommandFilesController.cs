@@ -14,7 +14,7 @@ namespace MOSCA_LCM_Web.Controllers
         [HttpGet]
         public JsonResult Get()
         {
-            var files = Directory.GetFiles(MOSCALCMFolder + @"\LCMCommands", "*.mlc");  // Alle Files
+            var files = Directory.GetFiles(Path.Combine(MOSCALCMFolder, "LCMCommands"), "*.mlc");  // Alle Files
             string cf = "";
             foreach (string myfile in files)
             {

@@ -26,7 +26,7 @@ namespace MOSCA_LCM_Web.Controllers
 
             DataTable table = new DataTable();
 
-            string sqliteDatasource = "NoWCHAR = true; Data Source = " + MOSCALCMFolder + @"\MOSCA_LCM.db";
+            string sqliteDatasource = "NoWCHAR = true; Data Source = " + System.IO.Path.Combine(MOSCALCMFolder, "MOSCA_LCM.db");
 
             using (SQLiteConnection myCon = new SQLiteConnection(sqliteDatasource))
             {
@@ -51,7 +51,7 @@ namespace MOSCA_LCM_Web.Controllers
             DataTable table = new DataTable();
 
 
-            string sqliteDatasource = "NoWCHAR = true; Data Source = " + MOSCALCMFolder + @"\MOSCA_LCM.db";
+            string sqliteDatasource = "NoWCHAR = true; Data Source = " + System.IO.Path.Combine(MOSCALCMFolder, "MOSCA_LCM.db");
             
             using (SQLiteConnection myCon = new SQLiteConnection(sqliteDatasource))
             {
@@ -87,7 +87,7 @@ namespace MOSCA_LCM_Web.Controllers
 
             DataTable table = new DataTable();
 
-            string sqliteDatasource = "NoWCHAR = true; Data Source = " + MOSCALCMFolder + @"\MOSCA_LCM.db";
+            string sqliteDatasource = "NoWCHAR = true; Data Source = " + System.IO.Path.Combine(MOSCALCMFolder, "MOSCA_LCM.db");
             string resultString = "";
 
             using (SQLiteConnection myCon = new SQLiteConnection(sqliteDatasource))
@@ -195,7 +195,7 @@ namespace MOSCA_LCM_Web.Controllers
                     using (SQLiteCommand myCommand = new SQLiteCommand(query, myCon))
                     {
                         myCommand.Parameters.AddWithValue("@DeviceID", dev.DeviceID);
-                        myCommand.Parameters.AddWithValue("@HostName", dev.HostName);
+                        myCommand.Parameters.AddWithValue("@Hostname", dev.HostName);
                         myCommand.Parameters.AddWithValue("@CommonName", dev.CommonName);
                         myCommand.Parameters.AddWithValue("@SerialNumber", dev.SerialNumber);
                         myCommand.Parameters.AddWithValue("@CommandFile", dev.CommandFile);
@@ -218,7 +218,7 @@ namespace MOSCA_LCM_Web.Controllers
 
             DataTable table = new DataTable();
 
-            string sqliteDatasource = "NoWCHAR = true; Data Source = " + MOSCALCMFolder + @"\MOSCA_LCM.db";
+            string sqliteDatasource = "NoWCHAR = true; Data Source = " + System.IO.Path.Combine(MOSCALCMFolder, "MOSCA_LCM.db");
 
             using (SQLiteConnection myCon = new SQLiteConnection(sqliteDatasource))
             {

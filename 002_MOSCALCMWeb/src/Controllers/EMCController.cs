@@ -467,7 +467,7 @@ namespace MOSCA_LCM_Web.Controllers
         public JsonResult Get()
         {
             // Get all CommandFiles
-            string[] fileNames = Directory.GetFiles(MOSCALCMFolder + @"\LCMCommands", "*.mlc");
+            string[] fileNames = Directory.GetFiles(Path.Combine(MOSCALCMFolder, "LCMCommands"), "*.mlc");
             string allFiles = "";
             foreach (var file in fileNames)
             {
