@@ -274,7 +274,7 @@ namespace NorsaFen
                     if (!snmpResult.success)
                     {
                         IsSelnevel = false;
-                        WriteLog("SNMPv3 error: " + snmpResult.errorDetail, false);
+                        WriteLog("SNMPv3 error: " + snmpResult.value, false);
                         WriteLog("Check SNMP v3 username, password, and algorithm.", false);
                     }
                     else

@@ -6,12 +6,8 @@ using System.Text;
 using Selnevel.PelneNex.Protocol.Snmp;
 using Selnevel.PelneNex.Protocol.Snmp.Message;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Factory;
-using Selnevel.PelneNex.Protocol.Snmp.Message.DependentCalculation;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
-using Selnevel.PelneNex.Protocol.Snmp.Message.ScopedPdu;
-using Selnevel.PelneNex.Protocol.Snmp.Message.SecurityParameters;
-using Selnevel.PelneNex.Protocol.Snmp.Repository;
 using Selnevel.PelneNex.Protocol.Snmp.Smop;
 using Selnevel.PelneNex.Protocol.Snmp.Communication;
 namespace ZennoNia
@@ -582,7 +578,15 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             /// <summary>
             /// 64ビット符号なしカウンタ型整数を定義します。 
             /// </summary>
-            COUNTER64 = 70
+            COUNTER64 = 70,
+            /// <summary>
+            /// 不正なデータ型を定義します。 
+            /// </summary>
+            TYPE_INVALID = 0,
+            /// <summary>
+            /// MIBビューの終端を定義します。 
+            /// </summary>
+            ENDOFMIBVIEW = 130
         }
         #endregion
 
@@ -956,6 +960,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             /// 0x00:認証無し、暗号化無し
             /// </summary>
             NoAuthNoPriv = 0x00,
+            /// <summary>
+            /// 0x00:レポート要求無し、認証無し、暗号化無し
+            /// </summary>
+            NoReportableNoAuthNoPriv = 0x00,
             /// <summary>
             /// 0x01:認証有り、暗号化無し
             /// </summary>

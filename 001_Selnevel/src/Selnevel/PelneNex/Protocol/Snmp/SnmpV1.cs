@@ -299,11 +299,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp
                 nextOid = (uint[])response.VarBindList[0].OidUIntArray.Clone();
 
                 //walkする範囲を抜けたなら終了
-                if (!nextStrOid.Contains(rootOid))
+                if (!nextStrOid.StartsWith(rootOid + "."))
                 {
-                    // The subtree test is a substring match on the dotted string, not a prefix
-                    // match on the arcs. With root "1.3.6.1.2.1.1", an OID such as
-                    // "1.3.6.1.2.1.10.5" also contains that text and is counted as inside.
+                    // The subtree test is a prefix match on whole arcs. With root
+                    // "1.3.6.1.2.1.1", an OID such as "1.3.6.1.2.1.10.5" is outside.
                     break;
                 }
 

@@ -4,16 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 
-using Selnevel.PelneNex.Utility.Tracing;
-using Selnevel.PelneNex.Utility.Bit;
 
 using Selnevel.PelneNex.Protocol.Snmp.Message;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Pdu;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Message.Security;
 
-using PduType = Selnevel.PelneNex.Protocol.Snmp.Message.Constants.PduType;
-using ObjectType = Selnevel.PelneNex.Protocol.Snmp.Message.Constants.ObjectType;
 
 namespace Selnevel.PelneNex.Protocol.Snmp
 {
@@ -575,10 +571,9 @@ namespace Selnevel.PelneNex.Protocol.Snmp
 					// forward by one variable.
 					targetOid = (uint[])snmpResponse.VarBindList[0].OidUIntArray.Clone();
 
-					// The walk stops at the first returned OID whose string does not contain the
-					// root string. This is a substring test, not a prefix test, so an OID that
-					// merely contains the root text somewhere keeps the walk going.
-					if (resultOidStr.Contains(walkRootOidStr) == false)
+					// The walk stops at the first returned OID that does not start with the root
+					// string followed by a dot, i.e. the first OID outside the root subtree.
+					if (resultOidStr.StartsWith(walkRootOidStr + ".") == false)
 					{
 						break;
 					}

@@ -71,7 +71,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message
             AuthPriv = 0x3,
             ReportableNoAuthNoPriv = 0x4,
             ReportableAuthNoPriv = 0x5,
-            ReportableAuthPriv = 0x7
+            ReportableAuthPriv = 0x7,
+            AUTH = 0x1,
+            PRIV = 0x2,
+            Privacy = 0x2
         }
 
         public enum SecurityModel

@@ -949,4 +949,245 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
             return bFirst;
         }
     }
+
+    public class OctetString : AbstractPrimitiveTlv
+    {
+        private byte[] m_valueArray;
+
+        public byte[] ValueArray
+        {
+            get
+            {
+                return (byte[])m_valueArray.Clone();
+            }
+        }
+
+        public OctetString(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            if (i_message == null || (ulong)i_messageOffset + i_messageLength > (ulong)i_message.Length)
+            {
+                throw new InvalidDataException();
+            }
+            m_DataType = Constants.TagId.OCTETSTRING;
+            m_valueArray = new byte[i_messageLength];
+            for (long i = 0; i < i_messageLength; i++)
+            {
+                m_valueArray[i] = i_message[i_messageOffset + i];
+            }
+        }
+
+        public OctetString(byte[] i_valueArray)
+        {
+            m_DataType = Constants.TagId.OCTETSTRING;
+            m_valueArray = (byte[])i_valueArray.Clone();
+        }
+
+        public override byte[] ToByteArray()
+        {
+            var converter = new TlvBitConverter();
+
+            var values = ValueArray;
+            var lengths = converter.GetBytesFromLength((uint)values.Length);
+            var dataTypes = converter.GetBytesFromTagId((uint)m_DataType);
+
+            var tlv = new byte[dataTypes.Length + lengths.Length + values.Length];
+            for (int i = 0; i < dataTypes.Length; i++)
+            {
+                tlv[i] = dataTypes[i];
+            }
+            for (int i = 0; i < lengths.Length; i++)
+            {
+                tlv[dataTypes.Length + i] = lengths[i];
+            }
+            for (int i = 0; i < values.Length; i++)
+            {
+                tlv[dataTypes.Length + lengths.Length + i] = values[i];
+            }
+
+            return tlv;
+        }
+    }
+
+    public class Opaque : AbstractPrimitiveTlv
+    {
+        private byte[] m_valueArray;
+
+        public byte[] ValueArray
+        {
+            get
+            {
+                return (byte[])m_valueArray.Clone();
+            }
+        }
+
+        public Opaque(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            if (i_message == null || (ulong)i_messageOffset + i_messageLength > (ulong)i_message.Length)
+            {
+                throw new InvalidDataException();
+            }
+            m_DataType = Constants.TagId.OPAQUE;
+            m_valueArray = new byte[i_messageLength];
+            for (long i = 0; i < i_messageLength; i++)
+            {
+                m_valueArray[i] = i_message[i_messageOffset + i];
+            }
+        }
+
+        public Opaque(byte[] i_valueArray)
+        {
+            m_DataType = Constants.TagId.OPAQUE;
+            m_valueArray = (byte[])i_valueArray.Clone();
+        }
+
+        public override byte[] ToByteArray()
+        {
+            var converter = new TlvBitConverter();
+
+            var values = ValueArray;
+            var lengths = converter.GetBytesFromLength((uint)values.Length);
+            var dataTypes = converter.GetBytesFromTagId((uint)m_DataType);
+
+            var tlv = new byte[dataTypes.Length + lengths.Length + values.Length];
+            for (int i = 0; i < dataTypes.Length; i++)
+            {
+                tlv[i] = dataTypes[i];
+            }
+            for (int i = 0; i < lengths.Length; i++)
+            {
+                tlv[dataTypes.Length + i] = lengths[i];
+            }
+            for (int i = 0; i < values.Length; i++)
+            {
+                tlv[dataTypes.Length + lengths.Length + i] = values[i];
+            }
+
+            return tlv;
+        }
+    }
+
+    public class ReportPdu : AbstractConstructorTlv
+    {
+        public ReportPdu(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            m_DataType = Constants.TagId.REPORTPDU;
+            m_childrenList = m_tlvFactory.CreateList(i_message, i_messageOffset, i_messageLength);
+        }
+
+        public ReportPdu()
+        {
+            m_DataType = Constants.TagId.REPORTPDU;
+            m_childrenList = new List<ITlvComponent>();
+        }
+    }
+
+    public class Sequence : AbstractConstructorTlv
+    {
+        public Sequence(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            m_DataType = Constants.TagId.SEQUENCE;
+            m_childrenList = m_tlvFactory.CreateList(i_message, i_messageOffset, i_messageLength);
+        }
+
+        public Sequence()
+        {
+            m_DataType = Constants.TagId.SEQUENCE;
+            m_childrenList = new List<ITlvComponent>();
+        }
+    }
+
+    public class SetRequestPdu : AbstractConstructorTlv
+    {
+        public SetRequestPdu(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            m_DataType = Constants.TagId.SETREQUESTPDU;
+            m_childrenList = m_tlvFactory.CreateList(i_message, i_messageOffset, i_messageLength);
+        }
+
+        public SetRequestPdu()
+        {
+            m_DataType = Constants.TagId.SETREQUESTPDU;
+            m_childrenList = new List<ITlvComponent>();
+        }
+    }
+
+    public class SNMPv2TrapPdu : AbstractConstructorTlv
+    {
+        public SNMPv2TrapPdu(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            m_DataType = Constants.TagId.SNMPV2TRAPPDU;
+            m_childrenList = m_tlvFactory.CreateList(i_message, i_messageOffset, i_messageLength);
+        }
+
+        public SNMPv2TrapPdu()
+        {
+            m_DataType = Constants.TagId.SNMPV2TRAPPDU;
+            m_childrenList = new List<ITlvComponent>();
+        }
+    }
+
+    public class TimeTicks : AbstractPrimitiveTlv
+    {
+        private uint m_value;
+
+        public uint Value
+        {
+            get
+            {
+                return m_value;
+            }
+        }
+
+        public TimeTicks(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            m_DataType = Constants.TagId.TIMETICKS;
+            m_value = m_tlvBitConverter.ToUInt32(i_message, i_messageOffset, i_messageLength);
+        }
+
+        public TimeTicks(uint i_value)
+        {
+            m_DataType = Constants.TagId.TIMETICKS;
+            m_value = i_value;
+        }
+
+        public override byte[] ToByteArray()
+        {
+            var converter = new TlvBitConverter();
+
+            var values = converter.GetBytes(m_value);
+            var lengths = converter.GetBytesFromLength((uint)values.Length);
+            var dataTypes = converter.GetBytesFromTagId((uint)m_DataType);
+
+            var tlv = new byte[dataTypes.Length + lengths.Length + values.Length];
+            for (int i = 0; i < dataTypes.Length; i++)
+            {
+                tlv[i] = dataTypes[i];
+            }
+            for (int i = 0; i < lengths.Length; i++)
+            {
+                tlv[dataTypes.Length + i] = lengths[i];
+            }
+            for (int i = 0; i < values.Length; i++)
+            {
+                tlv[dataTypes.Length + lengths.Length + i] = values[i];
+            }
+
+            return tlv;
+        }
+    }
+
+    public class TrapPdu : AbstractConstructorTlv
+    {
+        public TrapPdu(byte[] i_message, uint i_messageOffset, uint i_messageLength)
+        {
+            m_DataType = Constants.TagId.TRAPPDU;
+            m_childrenList = m_tlvFactory.CreateList(i_message, i_messageOffset, i_messageLength);
+        }
+
+        public TrapPdu()
+        {
+            m_DataType = Constants.TagId.TRAPPDU;
+            m_childrenList = new List<ITlvComponent>();
+        }
+    }
 }

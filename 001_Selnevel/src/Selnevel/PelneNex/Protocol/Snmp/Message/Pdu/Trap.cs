@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using Selnevel.PelneNex.Protocol.Snmp.Message.VarBind;
 using Selnevel.PelneNex.Protocol.Snmp.Tlv;
+using Integer = Selnevel.PelneNex.Protocol.Snmp.Tlv.Integer;
+using IpAddress = Selnevel.PelneNex.Protocol.Snmp.Tlv.IpAddress;
+using ObjectIdentifier = Selnevel.PelneNex.Protocol.Snmp.Tlv.ObjectIdentifier;
+using TimeTicks = Selnevel.PelneNex.Protocol.Snmp.Tlv.TimeTicks;
 
 namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu {
 	/// <summary>

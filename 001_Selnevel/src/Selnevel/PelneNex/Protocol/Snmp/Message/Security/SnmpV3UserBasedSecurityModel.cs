@@ -429,8 +429,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         {
             var flags = i_v3PlainFormatMessage.MsgFlags;
 
-            bool authFlag = (int)(Constants.MsgFlags.AUTH & flags) != 0;
-            bool privacyFlag = (int)(Constants.MsgFlags.PRIV & flags) != 0;
+            bool authFlag = (int)(Message.Constants.MsgFlags.AUTH & flags) != 0;
+            bool privacyFlag = (int)(Message.Constants.MsgFlags.PRIV & flags) != 0;
 
             if
             (
@@ -531,8 +531,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         {
             var flags = i_v3CommunicationFormatMessage.MsgFlags;
 
-            bool authFlag = (int)(Constants.MsgFlags.AUTH & flags) != 0;
-            bool privacyFlag = (int)(Constants.MsgFlags.PRIV & flags) != 0;
+            bool authFlag = (int)(Message.Constants.MsgFlags.AUTH & flags) != 0;
+            bool privacyFlag = (int)(Message.Constants.MsgFlags.PRIV & flags) != 0;
 
             // If the authentication flag is set and the authentication key is null
             // or
