@@ -9,6 +9,8 @@ SNMP_PERSISTENT_DIR="$state" snmpd -C -c "$here/snmpd.conf" -p "$state/snmpd.pid
 for _ in $(seq 50); do [ -s "$state/snmpd.pid" ] && break; sleep 0.1; done
 "$@"
 status=$?
-kill "$(cat "$state/snmpd.pid")" 2>/dev/null
+pid="$(cat "$state/snmpd.pid")"
+kill "$pid" 2>/dev/null
+while kill -0 "$pid" 2>/dev/null; do sleep 0.1; done
 rm -rf "$state"
 exit $status
