@@ -51,6 +51,7 @@ namespace Selnevel.Tests
         [Theory]
         [InlineData("usersha1", Constants.AuthenticationHashAlgorithm.SHA1, Constants.PrivacyAlgorithm.AES128)]
         [InlineData("usersha256", Constants.AuthenticationHashAlgorithm.SHA256, Constants.PrivacyAlgorithm.AES128)]
+        [InlineData("usersha384", Constants.AuthenticationHashAlgorithm.SHA384, Constants.PrivacyAlgorithm.AES128)]
         [InlineData("usersha512", Constants.AuthenticationHashAlgorithm.SHA512, Constants.PrivacyAlgorithm.AES128)]
         [InlineData("usermd5", Constants.AuthenticationHashAlgorithm.MD5, Constants.PrivacyAlgorithm.DES)]
         public void AuthPrivGetWorksWithEachAlgorithm(string i_user, Constants.AuthenticationHashAlgorithm i_hash, Constants.PrivacyAlgorithm i_privacy)
