@@ -2,7 +2,8 @@
  * Stand-in for the Windows kernel32 calls that NorsaFen and MOSCA_LCM_Web import
  * (GetPrivateProfileString, WritePrivateProfileString, SetSystemTime).
  * Built as libkernel32.so, which .NET and Mono load for DllImport("kernel32").
- * INI files are read and written for real; '\' in a path is taken as '/'.
+ * INI files are read and written for real; '\' in a path is taken as '/'; a NULL value
+ * removes the key.
  * SetSystemTime does not touch this machine's clock: it prints the time on stderr.
  */
 #include <stdio.h>
@@ -111,7 +112,8 @@ int64_t WritePrivateProfileString(const char *section, const char *key, const ch
             size_t len = strlen(line);
             if (section_name(line, name, sizeof name)) {
                 if (in_section && !written) {
-                    fprintf(mem, "%s=%s\n", key, val);
+                    if (val)
+                        fprintf(mem, "%s=%s\n", key, val);
                     written = 1;
                 }
                 in_section = strcasecmp(name, section) == 0;
@@ -119,7 +121,8 @@ int64_t WritePrivateProfileString(const char *section, const char *key, const ch
             } else if (in_section && !written) {
                 snprintf(copy, sizeof copy, "%s", line);
                 if (key_value(copy, key)) {
-                    fprintf(mem, "%s=%s\n", key, val);
+                    if (val)
+                        fprintf(mem, "%s=%s\n", key, val);
                     written = 1;
                     continue;
                 }
@@ -130,7 +133,7 @@ int64_t WritePrivateProfileString(const char *section, const char *key, const ch
         }
         fclose(f);
     }
-    if (!written) {
+    if (!written && val) {
         if (!section_seen)
             fprintf(mem, "[%s]\n", section);
         fprintf(mem, "%s=%s\n", key, val);

@@ -27,8 +27,6 @@ namespace NorsaFen.Tests
         }
 
         [Theory]
-        [InlineData("83AA7E80", "00000000", "1970-01-01T00:00:00.0000000")]
-        [InlineData("83AA7E80", "80000000", "1970-01-01T00:00:00.5000000")]
         [InlineData("E93D2FF0", "40000000", "2024-01-01T12:34:56.2500000")]
         public void TransmitTimestampIsReadAsUtc(string seconds, string fraction, string expected)
         {

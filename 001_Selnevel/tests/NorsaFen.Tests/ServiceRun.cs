@@ -27,7 +27,8 @@ namespace NorsaFen.Tests
             string bin = Path.GetFullPath(Path.Combine(testBin, "../../../../../src/NorsaFen/bin", configuration, "net48"));
             foreach (string dir in Directory.GetDirectories(bin, "*", SearchOption.AllDirectories))
                 Directory.CreateDirectory(dir.Replace(bin, Dir));
-            foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
+            // Without the log and device files of an earlier run from the build folder
+            foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".txt")))
                 File.Copy(file, file.Replace(bin, Dir));
 
             string ini = Path.Combine(Dir, "NorsaFen.ini");

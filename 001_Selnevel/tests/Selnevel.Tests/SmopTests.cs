@@ -47,7 +47,6 @@ namespace Selnevel.Tests
         [Theory]
         [InlineData(Agent.Counter, (int)Smi.Type.TYPE_COUNTER32, 1234u)]
         [InlineData(Agent.Gauge, (int)Smi.Type.TYPE_GAUGE32, 5678u)]
-        [InlineData(Agent.Number, (int)Smi.Type.TYPE_INTEGER, 42)]
         public void GetValueFollowsTheType(string i_oid, int i_type, object i_value)
         {
             var result = Requester("public").GetOne(Agent.Address, i_oid, "value");

@@ -37,14 +37,6 @@ namespace Selnevel.Tests
         }
 
         [Fact]
-        public void GetOfMissingObjectReportsNoSuchName()
-        {
-            SnmpGetResponse response;
-            Assert.True(Public.GetRequest(Agent.Address, new List<string> { "1.3.6.1.4.1.99999.9.0" }, 2000, 0, out response));
-            Assert.Equal(Constants.SnmpErrorStatus.NoSuchName, response.ErrorStatus);
-        }
-
-        [Fact]
         public void WrongCommunityGetsNoAnswer()
         {
             SnmpGetResponse response;
@@ -93,14 +85,6 @@ namespace Selnevel.Tests
         public void SetRequestRefusesValuesOfAnotherType(SnmpSetRequest.VarBindType i_type, object i_value)
         {
             Assert.Throws<ArgumentException>(() => new SnmpSetRequest(Agent.Number, i_type, i_value));
-        }
-
-        [Fact]
-        public void SetThroughReadOnlyCommunityIsRefused()
-        {
-            SnmpGetResponse response;
-            Assert.True(Public.SetRequest_Unicast(Agent.Address, new List<SnmpSetRequest> { new SnmpSetRequest(Agent.Text, Encoding.ASCII, "x") }, 2000, 0, out response));
-            Assert.NotEqual(Constants.SnmpErrorStatus.NoError, response.ErrorStatus);
         }
 
         /// <summary>

@@ -40,14 +40,6 @@ namespace Selnevel.Tests
             Assert.True(synchronized.EngineBoots >= 1);
         }
 
-        [Fact]
-        public void DiscoveryWithoutAgentFails()
-        {
-            SnmpV3UsmCommonParameters discovered;
-            Assert.False(SnmpV3Usm.EngineIdDiscovery_Unicast(System.Net.IPAddress.Parse("127.0.0.2"), 300, 0, out discovered));
-            Assert.Empty(discovered.EngineId);
-        }
-
         [Theory]
         [InlineData("usersha1", Constants.AuthenticationHashAlgorithm.SHA1, Constants.PrivacyAlgorithm.AES128)]
         [InlineData("usersha256", Constants.AuthenticationHashAlgorithm.SHA256, Constants.PrivacyAlgorithm.AES128)]

@@ -240,6 +240,14 @@ namespace MOSCA_LCM_Web.Tests
             Assert.Equal("OK. Task DB deleted.", (string)Send("POST", "api/EMC", delete));
         }
 
+        [Fact]
+        public void EmptyMoscaFolderIsTheProgramFoldersParent()
+        {
+            Directory.CreateDirectory(Path.Combine(app.Dir, "LCMCommands"));
+            File.WriteAllText(Path.Combine(app.Dir, "LCMCommands", "Parent.mlc"), "");
+            Assert.Equal("Parent", (string)Send(app.Start("--Paths:MOSCAFolder="), "GET", "api/CommandFiles"));
+        }
+
         [Theory]
         [InlineData("{\"Task\":[]}", "Error. Invalid call.")]
         [InlineData("{\"Task\":[{\"TaskType\":\"Normal\",\"TaskID\":\"../x\",\"CommandFile\":\"Default\"}],\"Devices\":[]}", "Error. Invalid call.")]
