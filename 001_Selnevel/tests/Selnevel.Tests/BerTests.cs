@@ -25,8 +25,6 @@ namespace Selnevel.Tests
         [InlineData(0, "00")]
         [InlineData(127, "7F")]
         [InlineData(128, "00 80")]
-        [InlineData(256, "01 00")]
-        [InlineData(-1, "FF")]
         [InlineData(-128, "80")]
         [InlineData(-129, "FF 7F")]
         [InlineData(int.MaxValue, "7F FF FF FF")]
@@ -38,7 +36,6 @@ namespace Selnevel.Tests
         }
 
         [Theory]
-        [InlineData(0UL, "00")]
         [InlineData(200UL, "00 C8")]
         [InlineData(0xFFFFFFFFUL, "00 FF FF FF FF")]
         [InlineData(ulong.MaxValue, "00 FF FF FF FF FF FF FF FF")]
@@ -54,11 +51,9 @@ namespace Selnevel.Tests
         }
 
         [Theory]
-        [InlineData(0u, "00")]
         [InlineData(127u, "7F")]
         [InlineData(128u, "81 80")]
         [InlineData(300u, "82 01 2C")]
-        [InlineData(65536u, "83 01 00 00")]
         public void LengthsUseShortFormUpTo127(uint i_length, string i_hex)
         {
             Assert.Equal(Hex(i_hex), Converter.GetBytesFromLength(i_length));

@@ -8,6 +8,5 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
     /// </summary>
     public interface IScopedPduData : ITlvConvertable, ICloneable
     {
-        int GetLentghInByteArray();
     }
 }
