@@ -10,7 +10,7 @@ namespace MOSCA_LCM_Web
         {
             // Read path from appsettings.json in startup.cs
             string mosca_folder = Startup.Configuration.GetSection("Paths:MOSCAFolder").Value;
-            if (mosca_folder == "")
+            if (string.IsNullOrEmpty(mosca_folder))
                 mosca_folder = System.IO.Path.GetFullPath(System.IO.Path.Combine(System.Environment.CurrentDirectory, ".."));
 
             return mosca_folder;

@@ -22,8 +22,9 @@ namespace MOSCA_LCM_Web
         public IniFile(string INIPath)
         {
             path = INIPath;
-            string mypath = path.Substring(0, path.LastIndexOf(@"\"));
-            Directory.CreateDirectory(mypath);
+            int cut = path.LastIndexOfAny(new[] { '\\', '/' });
+            if (cut > 0)
+                Directory.CreateDirectory(path.Substring(0, cut));
         }
         public void IniWriteValue(string Section, string Key, string Value)
         {

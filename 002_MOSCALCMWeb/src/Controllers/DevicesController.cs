@@ -283,7 +283,7 @@ namespace MOSCA_LCM_Web.Controllers
         {
             using (TaskService taskService = new TaskService())
             {
-                Microsoft.Win32.TaskScheduler.Task task = taskService.GetTask(taskName);
+                Microsoft.Win32.TaskScheduler.Task task = taskService.FindTask(taskName, true);
                 if (task != null)
                 {
                     task.Run();

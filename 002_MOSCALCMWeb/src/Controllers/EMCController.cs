@@ -227,7 +227,7 @@ namespace MOSCA_LCM_Web.Controllers
                         }
 
                         // Schritt 2: Geräte löschen, die in den Daten nicht mehr vorhanden sind
-                        var currentDevices = new HashSet<string>(request.Devices.Select(d => d.CommonName));
+                        var currentDevices = new HashSet<string>(request.Devices.Select(d => CleanUp(d.CommonName)));
                         foreach (var existingDevice in existingDevices)
                         {
                             if (!currentDevices.Contains(existingDevice))
@@ -243,7 +243,7 @@ namespace MOSCA_LCM_Web.Controllers
                         foreach (var device in request.Devices)
                         {
                             // Prüfen, ob der Eintrag bereits existiert
-                            if (existingDevices.Contains(device.CommonName))
+                            if (existingDevices.Contains(CleanUp(device.CommonName)))
                             {
                                 // Eintrag existiert -> Update durchführen
                                 string UpdateQuery = @"
@@ -254,7 +254,7 @@ namespace MOSCA_LCM_Web.Controllers
                                 {
                                     updateCommand.Parameters.AddWithValue("@HostName", CleanUp(device.HostName));
                                     updateCommand.Parameters.AddWithValue("@SerialNumber", CleanUp(device.SerialNumber));
-                                    updateCommand.Parameters.AddWithValue("@CommandFile", CleanUp(command));
+                                    updateCommand.Parameters.AddWithValue("@CommandFile", command);
                                     updateCommand.Parameters.AddWithValue("@Auto", true);
                                     updateCommand.Parameters.AddWithValue("@CommonName", CleanUp(device.CommonName));
                                     updateCommand.ExecuteNonQuery();
@@ -323,7 +323,7 @@ namespace MOSCA_LCM_Web.Controllers
                                     insertCommand.Parameters.AddWithValue("@HostName", CleanUp(device.HostName));
                                     insertCommand.Parameters.AddWithValue("@CommonName", CleanUp(device.CommonName));
                                     insertCommand.Parameters.AddWithValue("@SerialNumber", CleanUp(device.SerialNumber));
-                                    insertCommand.Parameters.AddWithValue("@CommandFile", CleanUp(command));
+                                    insertCommand.Parameters.AddWithValue("@CommandFile", command);
                                     insertCommand.Parameters.AddWithValue("@Auto", true);
                                     insertCommand.ExecuteNonQuery();
                                 }
@@ -341,8 +341,9 @@ namespace MOSCA_LCM_Web.Controllers
                     }
                     catch (Exception ex)
                     {
-                        // Transaktion zurückrollen, falls ein Fehler auftritt
-                        transaction.Rollback();
+                        // Transaktion zurückrollen, falls ein Fehler auftritt (nach dem Commit hat sie keine Verbindung mehr)
+                        if (transaction.Connection != null)
+                            transaction.Rollback();
                         return new JsonResult($"Error. Message: {ex.Message}");
                     }
                 }
@@ -537,7 +538,7 @@ namespace MOSCA_LCM_Web.Controllers
         {
             using (TaskService taskService = new TaskService())
             {
-                Microsoft.Win32.TaskScheduler.Task task = taskService.GetTask(taskName);
+                Microsoft.Win32.TaskScheduler.Task task = taskService.FindTask(taskName, true);
                 if (task != null)
                 {
                     task.Run();

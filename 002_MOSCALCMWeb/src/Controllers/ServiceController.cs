@@ -36,7 +36,7 @@ namespace MOSCA_LCM_Web.Controllers
                     resultString = "unknown";
                 }
                 else
-                    resultString = "unkown";
+                    resultString = "unknown";
                 
                 return new JsonResult(resultString);
             }

@@ -152,6 +152,29 @@ namespace MOSCA_LCM_Web.Tests
             Assert.Equal("cnB h3 S3 Renew True|cnC h4 S4 Renew True", Rows("n1", query));
         }
 
+        [Fact]
+        public void EmcNormalKeepsDeviceWhoseNameIsCleaned()
+        {
+            SetTask("Ready");
+            Emc("Normal", "keep", "Default", null, Dev("h", "cn 4", "s"));
+            App.Sql(Path.Combine(app.Mosca, "keep.db"), "update LCMDevices set Status = 3");
+            SetTask("Ready");
+            Assert.Equal("OK. Task started.", (string)Emc("Normal", "keep", "Default", null, Dev("h", "cn 4", "s")));
+            Assert.Equal("cn4 3", Rows("keep", "select CommonName, Status from LCMDevices"));
+        }
+
+        [Fact]
+        public void EmcNormalStoresCheckedCommandFile()
+        {
+            string mlc = Path.Combine(app.Mosca, "LCMCommands", "My Cmd.mlc");
+            File.WriteAllText(mlc, "");
+            SetTask("Ready");
+            JToken answer = Emc("Normal", "cmd", "My Cmd", null, Dev("h", "cnM", "s"));
+            File.Delete(mlc);
+            Assert.Equal("OK. Task started.", (string)answer);
+            Assert.Equal("My Cmd", Rows("cmd", "select CommandFile from LCMDevices"));
+        }
+
         [Theory]
         [InlineData("Normal", 1, 2, "1 x c |2 x c ")]
         [InlineData("Force Check", 1, 2, "1 x c {y}|2 x c ")]
