@@ -63,6 +63,15 @@ namespace Selnevel.Tests
             Assert.Equal((uint)Hex(i_hex).Length, fieldBytes);
         }
 
+        [Theory]
+        [InlineData(new uint[] { 1, 3, 6, 1, 4, 1, 840 }, "06 07 2B 06 01 04 01 86 48")]
+        [InlineData(new uint[] { 2, 999, 3 }, "06 03 88 37 03")]
+        public void OidsPackTheFirstTwoArcsInOneSubidentifier(uint[] i_arcs, string i_hex)
+        {
+            Assert.Equal(Hex(i_hex), new ObjectIdentifier(i_arcs).ToByteArray());
+            Assert.Equal(i_arcs, ((ObjectIdentifier)new TlvFactory().Create(Hex(i_hex))).ValueArray);
+        }
+
         [Fact]
         public void LongOctetStringInsideSequenceRoundTrips()
         {

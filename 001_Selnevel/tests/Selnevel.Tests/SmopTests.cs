@@ -47,6 +47,7 @@ namespace Selnevel.Tests
         [Theory]
         [InlineData(Agent.Counter, (int)Smi.Type.TYPE_COUNTER32, 1234u)]
         [InlineData(Agent.Gauge, (int)Smi.Type.TYPE_GAUGE32, 5678u)]
+        [InlineData("1.3.6.1.4.1.99999.3.1.0", (int)Smi.Type.TYPE_TIMETICKS, 4242u)]
         public void GetValueFollowsTheType(string i_oid, int i_type, object i_value)
         {
             var result = Requester("public").GetOne(Agent.Address, i_oid, "value");

@@ -36,6 +36,15 @@ namespace Selnevel.Tests
         }
 
         [Fact]
+        public void StopRightAfterStartEndsTheReceiver()
+        {
+            var receiver = new Receiver(0);
+            var receiving = receiver.StartReceiveMessage((address, data) => { });
+            receiver.Stop();
+            Assert.True(receiving.Wait(5000));
+        }
+
+        [Fact]
         public void V1TrapIsDecoded()
         {
             var data = ReceiveTrap("-v 1 -c public HOST 1.3.6.1.4.1.99999 127.0.0.1 6 17 4242 1.3.6.1.4.1.99999.1.1.0 s hello 1.3.6.1.4.1.99999.1.3.0 c 77");

@@ -86,6 +86,12 @@ namespace Selnevel.Tests
 
             Sha256.Walk(Agent.Address, parameters, Agent.HostNames, 2000, 0, out response);
             Assert.Equal(new[] { Agent.HostName }, response.VarBindList.Select(v => v.OidString));
+
+            // userview sees this subtree alone, so the agent ends the walk with end-of-MIB-view.
+            var view = Usm("userview", Constants.AuthenticationHashAlgorithm.SHA256, Constants.PrivacyAlgorithm.AES128);
+            var walk = System.Threading.Tasks.Task.Run(() => { view.Walk(Agent.Address, Synchronize(view), Agent.HostNames, 2000, 0, out response); });
+            Assert.True(walk.Wait(10000));
+            Assert.Equal(new[] { Agent.HostName }, response.VarBindList.Select(v => v.OidString));
         }
 
         [Fact]
@@ -107,7 +113,7 @@ namespace Selnevel.Tests
                 .WithUserName("usersha1")
                 .WithAuthenticationHashAlgorithm(SnmpV3Parameters.AuthenticationHashAlgorithm.SHA1)
                 .WithAuthenticalPassword(i_password)
-                .WithPrivacyAlgorithm(SnmpV3Parameters.PrivacyAlgorithm.AES128)
+                .WithPrivacyAlgorithm("AES128")
                 .WithPrivacyPassword(i_password)
                 .WithContextName("");
             return parameters.CreateRequester(new SnmpV3Preferences());

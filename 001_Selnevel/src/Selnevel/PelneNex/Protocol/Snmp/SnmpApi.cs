@@ -49,9 +49,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             get
             {
                 // The engine time is not stored as it ticks. It is the time given at construction
-                // plus the whole seconds elapsed since then on the local clock. For example, a
-                // value of 1000 read 25.7 seconds later gives 1025.
-                return m_engineTime + (int)DateTime.Now.Subtract(m_instanceCreated).TotalSeconds;
+                // plus the whole seconds elapsed since then on a stopwatch, which changes of the
+                // wall clock do not move. For example, a value of 1000 read 25.7 seconds later
+                // gives 1025.
+                return m_engineTime + (int)m_instanceCreated.Elapsed.TotalSeconds;
             }
         }
 
@@ -73,7 +74,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
         /// <summary>
         /// エンジンのタイムを計際するための初回時間を記録
         /// </summary>
-        private DateTime m_instanceCreated;
+        private System.Diagnostics.Stopwatch m_instanceCreated;
 
         /// <summary>
         /// Initializes a new instance of the SnmpV3UsmCommonParameters class.
@@ -107,7 +108,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             this.m_engineTime = i_engineTime;
             // This marks the starting point for EngineTime. Elapsed seconds are counted from here,
             // not from when the peer reported its time.
-            this.m_instanceCreated = DateTime.Now;
+            this.m_instanceCreated = System.Diagnostics.Stopwatch.StartNew();
         }
     }
 

@@ -547,8 +547,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             Constants.SnmpErrorStatus errorStatus = Constants.SnmpErrorStatus.GenErr;
             int errorIndex = 0;
 			List<uint[]> objectIdentifierList = new List<uint[]>();
-			// The loop ends only on a send or decode failure, a non-NoError status, or leaving the
-			// subtree. It has no iteration cap.
+			// The loop ends only on a send or decode failure, a non-NoError status, leaving the
+			// subtree or an answer that did not advance. It has no iteration cap.
 			while (true)
 			{
 				objectIdentifierList.Clear();
@@ -567,13 +567,16 @@ namespace Selnevel.PelneNex.Protocol.Snmp
 					// Only the first varbind is read, because each request in this loop carries
 					// exactly one OID.
 					string resultOidStr = snmpResponse.VarBindList[0].OidString;
+					// An end-of-MIB-view answer repeats the requested OID instead of moving on.
+					bool advanced = !System.Linq.Enumerable.SequenceEqual(snmpResponse.VarBindList[0].OidUIntArray, targetOid);
 					// The next GetNext starts from the OID just returned, so each pass moves
 					// forward by one variable.
 					targetOid = (uint[])snmpResponse.VarBindList[0].OidUIntArray.Clone();
 
 					// The walk stops at the first returned OID that does not start with the root
-					// string followed by a dot, i.e. the first OID outside the root subtree.
-					if (resultOidStr.StartsWith(walkRootOidStr + ".") == false)
+					// string followed by a dot, i.e. the first OID outside the root subtree, or
+					// at an answer that did not advance.
+					if (resultOidStr.StartsWith(walkRootOidStr + ".") == false || !advanced)
 					{
 						break;
 					}

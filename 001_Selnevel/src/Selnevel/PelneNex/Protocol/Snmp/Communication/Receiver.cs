@@ -128,16 +128,20 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Communication
         /// </summary>
         public void Stop()
         {
-            // Sends the stop datagram to the bound port over loopback, ::1 for IPv6. This needs
-            // ReceiveMessage to have created m_udpClient.
-            m_udpClient.Send(new byte[] { STOPFLAG }, 1, new IPEndPoint(GetLoopBack(), (int)m_srcPort));
+            // Sends the stop datagram to the bound port over loopback, ::1 for IPv6. Once
+            // StartReceiveMessage has run, this waits in 100 ms steps until the socket is bound.
+            while (m_started && (m_udpClient == null || !m_udpClient.Client.IsBound))
+            {
+                Thread.Sleep(100);
+            }
+            m_udpClient.Send(new byte[] { STOPFLAG }, 1, new IPEndPoint(GetLoopBack(), SourcePort));
         }
 
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
-                m_udpClient.Close();
+                m_udpClient?.Close();
             }
         }
 

@@ -13,6 +13,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
             TYPE_IPADDRESS = (int)Tlv.Constants.TagId.IPADDRESS,
             TYPE_COUNTER32 = (int)Tlv.Constants.TagId.COUNTER32,
             TYPE_GAUGE32 = (int)Tlv.Constants.TagId.GAUGE32,
+            TYPE_TIMETICKS = (int)Tlv.Constants.TagId.TIMETICKS,
             TYPE_OPAQUE = (int)Tlv.Constants.TagId.OPAQUE,
             TYPE_COUNTER64 = (int)Tlv.Constants.TagId.COUNTER64,
             TYPE_UNSIGNED32 = 0x47,

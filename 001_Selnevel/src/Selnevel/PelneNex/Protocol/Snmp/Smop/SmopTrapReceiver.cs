@@ -82,6 +82,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
                 case (int) Smi.Type.TYPE_COUNTER32:
                 case (int) Smi.Type.TYPE_GAUGE32:
                 case (int) Smi.Type.TYPE_UNSIGNED32:
+                case (int) Smi.Type.TYPE_TIMETICKS:
                     return converter.ToUInt32(Data, 0, (uint) Data.Length);
 
                 case (int) Smi.Type.TYPE_COUNTER64:

@@ -486,9 +486,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             var varbinds = response.GetVarBindList();
             KeyValuePair<uint[][], AbstractVarBind[]> newOidsAndVarBinds = getValidRootAndVarBinds(oids, varbinds);
 
-            // Only the first request is awaited; the rest of the walk runs synchronously through
-            // walk.
-            return walk(i_target, newOidsAndVarBinds.Key, newOidsAndVarBinds.Value);
+            return await walkAsync(i_target, newOidsAndVarBinds.Key, newOidsAndVarBinds.Value);
         }
 
         /// <summary>

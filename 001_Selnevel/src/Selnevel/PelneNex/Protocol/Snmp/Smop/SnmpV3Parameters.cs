@@ -195,8 +195,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         }
 
         /// <summary>
-        /// Only "AES" maps to AES128. Null or any other name, including "AES128", turns privacy
-        /// off.
+        /// "AES" and "AES128" map to AES128. Null or any other name turns privacy off.
         /// </summary>
         public void SetPrivacyAlgorithm(string i_algorithm)
         {
@@ -206,6 +205,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                     SetPrivacyAlgorithm(PrivacyAlgorithm.DES);
                     break;
                 case "AES":
+                case "AES128":
                     SetPrivacyAlgorithm(PrivacyAlgorithm.AES128);
                     break;
                 default:

@@ -802,14 +802,15 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
                 throw new InvalidDataException();
             }
             m_DataType = Constants.TagId.OBJECTIDENTIFIRE;
-            // The first value byte packs two arcs as first×40 + second. For example, 0x2B (43)
-            // gives arcs 1 and 3.
-            m_list.Add(DecodeFirstSubObjectIdentifire(i_message, i_messageOffset, i_messageLength));
-            m_list.Add(DecodeSecondSubObjectIdentifire(i_message, i_messageOffset, i_messageLength));
+            // The first subidentifier packs two arcs as first×40 + second. For example, 0x2B (43)
+            // gives arcs 1 and 3, and 0x88 0x37 (999) gives arcs 2 and 919.
+            uint offset;
+            uint combined = DecodeSubObjectIdentifire(i_message, i_messageOffset, i_messageLength, out offset);
+            m_list.Add(DecodeFirstSubObjectIdentifire(combined));
+            m_list.Add(DecodeSecondSubObjectIdentifire(combined));
 
-            // Decoding continues after that combined first byte. Each later arc takes a variable
-            // number of bytes, reported through subOidLength.
-            uint offset = 1;
+            // Decoding continues after that combined subidentifier. Each later arc takes a
+            // variable number of bytes, reported through subOidLength.
             while (offset < i_messageLength)
             {
                 uint subOidLength;
@@ -861,15 +862,16 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
             return tlv;
         }
 
-        private uint DecodeFirstSubObjectIdentifire(byte[] i_target, uint i_offset, uint i_count)
+        private uint DecodeFirstSubObjectIdentifire(uint i_combined)
         {
-            // Integer division by 40 recovers the first arc from the combined byte.
-            return i_target[i_offset] / 40u;
+            // Integer division by 40 recovers the first arc from the combined value; arc 2 takes
+            // every value from 80 up.
+            return Math.Min(i_combined / 40u, 2u);
         }
 
-        private uint DecodeSecondSubObjectIdentifire(byte[] i_target, uint i_offset, uint i_count)
+        private uint DecodeSecondSubObjectIdentifire(uint i_combined)
         {
-            return i_target[i_offset] % 40u;
+            return i_combined - DecodeFirstSubObjectIdentifire(i_combined) * 40u;
         }
 
         /// <summary>
@@ -913,15 +915,13 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
             var values = ValueArray;
 
             var buf = new List<byte>();
-            // The first two arcs are packed back into one byte as first×40 + second. This means
-            // the OID must have at least two arcs.
-            buf.Add((byte)(values[0] * 40 + values[1]));
-
+            // The first two arcs are packed back into one subidentifier as first×40 + second.
+            // This means the OID must have at least two arcs.
             var rest = new List<byte>();
-            for (int i = 2; i < values.Length; i++)
+            for (int i = 1; i < values.Length; i++)
             {
                 rest.Clear();
-                uint val = values[i];
+                uint val = i == 1 ? values[0] * 40 + values[1] : values[i];
                 // The 7-bit groups are collected least significant first. Every group after the
                 // first collected one gets the continuation bit, so after reversing, only the
                 // final byte has it clear. For example, 840 gives 0x48 and 0x86, which reverse to

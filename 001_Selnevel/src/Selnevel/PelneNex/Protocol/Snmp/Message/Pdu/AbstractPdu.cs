@@ -46,9 +46,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu {
 		}
 
 		public AbstractPdu() {
-			// A fresh Random is seeded from the clock, so PDUs built in quick succession can get
-			// the same request ID; Next() is never negative.
-			this.m_requestId = new System.Random().Next();
+			// Next() is never negative.
+			lock (s_requestIdRandom) this.m_requestId = s_requestIdRandom.Next();
 		}
 
 		public AbstractPdu(

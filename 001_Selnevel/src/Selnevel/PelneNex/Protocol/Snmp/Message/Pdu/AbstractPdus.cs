@@ -11,6 +11,11 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu {
 	public abstract class AbstractPdus : ITlvConvertable, ICloneable {
 		protected IList<AbstractVarBind> m_varBindList = new List<AbstractVarBind>();
 
+		/// <summary>
+		/// One generator for all PDUs, so PDUs built in quick succession get different request IDs.
+		/// </summary>
+		protected static readonly Random s_requestIdRandom = new Random();
+
 		public AbstractVarBind[] GetVarBindList() {
 			// Returns a copy of the list so callers cannot add or remove bindings, though the
 			// bindings themselves are shared.

@@ -53,8 +53,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu {
 			Int32 i_nonRepeaters,
 			Int32 i_maxRepititions
 		) {
-			// Seeded from the clock, so instances created close together can share a request ID.
-			this.m_requestId = new System.Random().Next();
+			lock (s_requestIdRandom) this.m_requestId = s_requestIdRandom.Next();
 			this.m_nonRepeaters = i_nonRepeaters;
 			this.m_maxRepititions = i_maxRepititions;
 		}

@@ -44,7 +44,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Digest
 
         public byte[] HmacDigest(byte[] i_key, byte[] i_destination)
         {
-            HMAC algorithm = this.CreateHMAC(i_key);
+            using HMAC algorithm = this.CreateHMAC(i_key);
 
             algorithm.TransformFinalBlock(i_destination, 0, i_destination.Length);
 
@@ -68,7 +68,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Digest
             int count = 0;
             var block = new byte[this.BlockSize];
 
-            var algorithm = this.CreateAlgorithm();
+            using var algorithm = this.CreateAlgorithm();
             algorithm.Initialize();
 
             while (count < this.IterationCount)
