@@ -144,7 +144,7 @@ namespace NorsaFen
                 }
                 catch (Exception ex)
                 {
-                    System.Diagnostics.Debug.Write("Error: {0}", ex.Message);
+                    System.Diagnostics.Debug.Write(string.Format("Error: {0}", ex.Message));
                     result = null;
                 }
                 if (result != null)
@@ -235,7 +235,7 @@ namespace NorsaFen
                 }
                 catch (Exception ex)
                 {
-                    System.Diagnostics.Debug.Write("Error: {0}", ex.Message);
+                    System.Diagnostics.Debug.Write(string.Format("Error: {0}", ex.Message));
                     response = null;
                 }
                 if (response != null)

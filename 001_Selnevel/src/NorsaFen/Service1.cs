@@ -116,14 +116,14 @@ namespace NorsaFen
                 {
                     WriteLog("Syncing local time every " + SyncTimeMinutes.ToString() + " minutes with '" + TimeServerAddress + "'.", false);
                     timer.Start();
-                    RunSntpServer();
                 }
+                RunSntpServer().ContinueWith(t => WriteLog("Error in NTP server: " + t.Exception.GetBaseException().Message, false), TaskContinuationOptions.OnlyOnFaulted);
 
                 WriteLog("Listening to NTP requests ...", false);
             }
             catch (Exception ex)
             {
-                WriteLog("Error starting NorsaFen.", false);
+                WriteLog("Error starting NorsaFen: " + ex.Message, false);
             }
 
 
@@ -132,6 +132,7 @@ namespace NorsaFen
         }
 
         private static IniFile myIniFile;
+        private static readonly object LogLock = new object();
 
         private static void WriteLog(string Text, bool NewLineBefore = false)
         {
@@ -139,7 +140,7 @@ namespace NorsaFen
             {
                 String StartString = "";
                 if (NewLineBefore) StartString = "\r\n";
-                File.AppendAllText(myWorkDir + "DebugLog.txt", StartString + DateTime.Now.ToString("u", CultureInfo.CreateSpecificCulture("de-DE")) + ": " + Text + "\r\n");
+                lock (LogLock) File.AppendAllText(myWorkDir + "DebugLog.txt", StartString + DateTime.Now.ToString("u", CultureInfo.CreateSpecificCulture("de-DE")) + ": " + Text + "\r\n");
             }
         }
 
@@ -355,6 +356,7 @@ namespace NorsaFen
             }
             catch (Exception ex)
             {
+                WriteLog("Error syncing time with '" + TimeServerAddress + "': " + ex.Message, false);
             }
 
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using NorsaFen.NtpBase;
 using Xunit;
 
@@ -85,6 +87,26 @@ namespace NorsaFen.Tests
             Assert.True(ServiceRun.WaitFor(() => run.Log.Contains("System time updated to:"), left), run.Log);
             Assert.Contains("Syncronizing time with '127.0.0.1'", run.Log);
             Assert.Contains("SetSystemTime", run.Output);
+        }
+    }
+
+    /// <summary>NorsaFen started while another socket holds UDP 123.</summary>
+    [Collection("NorsaFen service")]
+    public class BusyNtpPortTests
+    {
+        [Fact]
+        public void NtpServerFailureIsLogged()
+        {
+            using (var holder = new UdpClient())
+            {
+                // Mono sets ReuseAddress on UDP sockets; without it here NorsaFen's bind fails.
+                holder.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                holder.Client.Bind(new IPEndPoint(IPAddress.Any, 123));
+                using (var run = new ServiceRun())
+                {
+                    Assert.True(ServiceRun.WaitFor(() => run.Log.Contains("Error in NTP server:"), 10), run.Log);
+                }
+            }
         }
     }
 
