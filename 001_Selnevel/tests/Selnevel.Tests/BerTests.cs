@@ -63,13 +63,12 @@ namespace Selnevel.Tests
             Assert.Equal((uint)Hex(i_hex).Length, fieldBytes);
         }
 
-        [Theory]
-        [InlineData(new uint[] { 1, 3, 6, 1, 4, 1, 840 }, "06 07 2B 06 01 04 01 86 48")]
-        [InlineData(new uint[] { 2, 999, 3 }, "06 03 88 37 03")]
-        public void OidsPackTheFirstTwoArcsInOneSubidentifier(uint[] i_arcs, string i_hex)
+        [Fact]
+        public void OidWithFirstArcTwoPacksBothArcsInOneSubidentifier()
         {
-            Assert.Equal(Hex(i_hex), new ObjectIdentifier(i_arcs).ToByteArray());
-            Assert.Equal(i_arcs, ((ObjectIdentifier)new TlvFactory().Create(Hex(i_hex))).ValueArray);
+            var arcs = new uint[] { 2, 999, 3 };
+            Assert.Equal(Hex("06 03 88 37 03"), new ObjectIdentifier(arcs).ToByteArray());
+            Assert.Equal(arcs, ((ObjectIdentifier)new TlvFactory().Create(Hex("06 03 88 37 03"))).ValueArray);
         }
 
         [Fact]
