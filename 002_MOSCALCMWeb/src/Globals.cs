@@ -141,8 +141,7 @@ namespace MOSCA_LCM_Web
         public static string ToHexDump(string str)
         {
             System.Text.StringBuilder r = new System.Text.StringBuilder();
-            string chars = str;
-            foreach (char c in chars)
+            foreach (char c in str)
             {
                 r.Append(Convert.ToInt32(c).ToString("X2"));
             }
@@ -153,8 +152,7 @@ namespace MOSCA_LCM_Web
         {
             System.Text.StringBuilder r = new System.Text.StringBuilder();
 
-            byte[] raw = new byte[hexString.Length / 2];
-            for (int i = 0; i < raw.Length; i++)
+            for (int i = 0; i < hexString.Length / 2; i++)
             {
                 r.Append((char)Convert.ToInt32(hexString.Substring(i * 2, 2), 16));                
             }

@@ -152,7 +152,7 @@ namespace MOSCA_LCM_Web.Controllers
                     if (ruipass != Globals.DecryptS(credconfig.IniReadValue("Credentials", "MfpRuiPass"), PL))
                     {
                         //Encrypt PW and write WriteSettings file
-                        credconfig.IniWriteValue("Credentials", "MfpRuiPass", Globals.EncryptS(ruipass, PL)!);
+                        credconfig.IniWriteValue("Credentials", "MfpRuiPass", Globals.EncryptS(ruipass, PL));
                     }
 
                     string commonuser = request.Authentication[0].SystemManagerID;
@@ -166,14 +166,14 @@ namespace MOSCA_LCM_Web.Controllers
                     if (commonpass  != Globals.DecryptS(credconfig.IniReadValue("Credentials", "Password"), PL))
                     {
                         //Encrypt PW and write WriteSettings file
-                        credconfig.IniWriteValue("Credentials", "Password", Globals.EncryptS(commonpass , PL)!);
+                        credconfig.IniWriteValue("Credentials", "Password", Globals.EncryptS(commonpass , PL));
                     }
 
                     string rizpass = request.Authentication[0].PasswordAuthPass;
                     if (rizpass  != Globals.DecryptS(credconfig.IniReadValue("Credentials", "LBPRuiPass"), PL))
                     {
                         //Encrypt PW and write WriteSettings file
-                        credconfig.IniWriteValue("Credentials", "LBPRuiPass", Globals.EncryptS(rizpass, PL)!);
+                        credconfig.IniWriteValue("Credentials", "LBPRuiPass", Globals.EncryptS(rizpass, PL));
                     }
 
                     string mydomain = request.Authentication[0].DomainAuthDomainame  ;
@@ -194,7 +194,7 @@ namespace MOSCA_LCM_Web.Controllers
                     if (mydomainpass != Globals.DecryptS(credconfig.IniReadValue("Credentials", "LMPass"), PL)) 
                     {
                         //Encrypt PW and write WriteSettings file
-                        credconfig.IniWriteValue("Credentials", "LMPass", Globals.EncryptS(mydomainpass , PL)!);
+                        credconfig.IniWriteValue("Credentials", "LMPass", Globals.EncryptS(mydomainpass , PL));
                     }
 
                 }
