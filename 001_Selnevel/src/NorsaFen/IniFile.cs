@@ -14,8 +14,8 @@ namespace NorsaFen
         public IniFile(string INIPath)
         {
             path = INIPath;
-            string ext = path.Substring(0, path.LastIndexOf("\\"));
-            Directory.CreateDirectory(ext);
+            string dir = path.Substring(0, path.LastIndexOf("\\"));
+            Directory.CreateDirectory(dir);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace NorsaFen
         public string IniReadValue(string Filename, string Section, string Key)
         {
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, Filename);
+            GetPrivateProfileString(Section, Key, "", temp, 255, Filename);
             return temp.ToString();
         }
 

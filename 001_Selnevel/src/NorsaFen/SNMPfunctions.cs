@@ -25,8 +25,8 @@ namespace NorsaFen
         {
             string result = "";
             SimpleSnmp snmpread = new SimpleSnmp(IP, community);
-            Dictionary<Oid, AsnType> empty = snmpread.Get(SnmpVersion.Ver1, new string[] { OID });
-            if (empty == null)
+            Dictionary<Oid, AsnType> reply = snmpread.Get(SnmpVersion.Ver1, new string[] { OID });
+            if (reply == null)
             {
                 // SNMP agent not responding
                 return "error";
@@ -35,9 +35,9 @@ namespace NorsaFen
             {
                 // Only one OID is requested, so this leaves that single value. An empty reply
                 // leaves "".
-                foreach (KeyValuePair<Oid, AsnType> KeyValuePair in empty)
+                foreach (KeyValuePair<Oid, AsnType> pair in reply)
                 {
-                    result = KeyValuePair.Value.ToString();
+                    result = pair.Value.ToString();
                 }
                 return result ;
             }
@@ -56,17 +56,17 @@ namespace NorsaFen
                 pdu.VbList.Add(myOid, MyValue2);
                 pdu.Type = PduType.Set;
                 SimpleSnmp snmpwrite = new SimpleSnmp(IP, community);
-                Dictionary<Oid, AsnType> empty = snmpwrite.Set(SnmpVersion.Ver1, pdu);
-                if (empty == null)
+                Dictionary<Oid, AsnType> reply = snmpwrite.Set(SnmpVersion.Ver1, pdu);
+                if (reply == null)
                 {
                     // SNMP agent not responding
                     return "error";
                 }
                 else
                 {
-                    foreach (KeyValuePair<Oid, AsnType> KeyValuePair in empty)
+                    foreach (KeyValuePair<Oid, AsnType> pair in reply)
                     {
-                        result = KeyValuePair.Value.ToString();
+                        result = pair.Value.ToString();
                     }
 
                 }
@@ -117,7 +117,7 @@ namespace NorsaFen
                 // sent as an ASCII OctetString.
                 if (Int32.TryParse(MyValue,out iout) == true)
                 {
-                    Integer32 MyValue2 = new Integer32(MyValue.ToString());
+                    Integer32 MyValue2 = new Integer32(MyValue);
                     pdu.VbList.Add(_myoid, MyValue2);
 
 

@@ -39,7 +39,7 @@ namespace NorsaFen
             {
                 Year = (ushort)dt.Year;
                 Month = (ushort)dt.Month;
-                DayOfWeek = (ushort)(int)dt.DayOfWeek;
+                DayOfWeek = (ushort)dt.DayOfWeek;
                 Day = (ushort)dt.Day;
                 Hour = (ushort)dt.Hour;
                 Minute = (ushort)dt.Minute;
@@ -67,7 +67,7 @@ namespace NorsaFen
             InitializeComponent();
             timer = new System.Timers.Timer(60000);  // every minute
             timer.AutoReset = true;
-            timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_elasped);
+            timer.Elapsed += new System.Timers.ElapsedEventHandler(timer_Elapsed);
         }
 
         protected override void OnStart(string[] args)
@@ -154,7 +154,7 @@ namespace NorsaFen
 
             for (int i = 0; i < 256; i++)
             {
-                j = ((int)key[i % key.Length] + box[i] + j) % 256;
+                j = (key[i % key.Length] + box[i] + j) % 256;
                 x = box[i];
                 box[i] = box[j];
                 box[j] = x;
@@ -200,8 +200,7 @@ namespace NorsaFen
         {
             var sb = new StringBuilder();
 
-            var bytes = new byte[hexString.Length / 2];
-            for (int i = 0; i < bytes.Length; i++)
+            for (int i = 0; i < hexString.Length / 2; i++)
             {
                 sb.Append((char)Convert.ToInt32(hexString.Substring(i * 2, 2), 16));
             }
@@ -222,12 +221,12 @@ namespace NorsaFen
                 bool IsSelnevel = false;
                 if (SNMPType == "v1")
                 {
-                    CN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP).ToString();
+                    CN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP);
                     // if 5 seconds pause is defined - wait and try again
                     if (CN.IndexOf("error") > -1)
                     {
                         await System.Threading.Tasks.Task.Delay(RetrySeconds * 1000);
-                        CN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP).ToString();
+                        CN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP);
                     }
                     if (CN.IndexOf("error") > -1 || CN == "")
                     {
@@ -235,9 +234,9 @@ namespace NorsaFen
                     }
                     else
                     {
-                        Domain = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.3.3.1.12.3.1.3.1").ToString();
-                        DN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.2.1.1.1.0").ToString();
-                        SN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.2.1.4.0").ToString();
+                        Domain = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.3.3.1.12.3.1.3.1");
+                        DN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.2.1.1.1.0");
+                        SN = MySNMP.V1read(IP, SNMPCommunity, "1.3.6.1.4.1.1602.1.2.1.4.0");
                         IsSelnevel = true;
                     }
                 }
@@ -262,14 +261,14 @@ namespace NorsaFen
                         MyConfig.AuthenticationAlgo = Selnevel.PelneNex.Protocol.Snmp.Smop.SnmpV3Parameters.AuthenticationHashAlgorithm.SHA1;
                     }
                     MyConfig.PrivacyAlgo = Selnevel.PelneNex.Protocol.Snmp.Smop.SnmpV3Parameters.PrivacyAlgorithm.AES128;
-                    ZennoNia.Snmp MySnmp = new ZennoNia.Snmp();
-                    var snmpResult = MySnmp.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP, MyConfig);
+                    ZennoNia.Snmp MySnmpV3 = new ZennoNia.Snmp();
+                    var snmpResult = MySnmpV3.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP, MyConfig);
                     CN = snmpResult.value;
                     // if 5 seconds pause is defined - wait and try again
                     if (!snmpResult.success)
                     {
                         await System.Threading.Tasks.Task.Delay(RetrySeconds * 1000);
-                        snmpResult = MySnmp.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP, MyConfig);
+                        snmpResult = MySnmpV3.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.3.3.1.1.2.1.1." + IP, MyConfig);
                         CN = snmpResult.value;
                     }
                     if (!snmpResult.success)
@@ -280,9 +279,9 @@ namespace NorsaFen
                     }
                     else
                     {
-                        Domain = MySnmp.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.3.3.1.12.3.1.3.1", MyConfig).value;
-                        DN = MySnmp.getSnmpV3(IP, "1.3.6.1.2.1.1.1.0", MyConfig).value;
-                        SN = MySnmp.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.2.1.4.0", MyConfig).value;
+                        Domain = MySnmpV3.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.3.3.1.12.3.1.3.1", MyConfig).value;
+                        DN = MySnmpV3.getSnmpV3(IP, "1.3.6.1.2.1.1.1.0", MyConfig).value;
+                        SN = MySnmpV3.getSnmpV3(IP, "1.3.6.1.4.1.1602.1.2.1.4.0", MyConfig).value;
                         IsSelnevel = true;
                     }
                 }
@@ -320,10 +319,10 @@ namespace NorsaFen
                 while (true)
                 {
                     var result = await udpClient.ReceiveAsync();
-                    var clientRequestData = new NtpServerPacket(result.Buffer);
+                    var reply = new NtpServerPacket(result.Buffer);
 
-                    await udpClient.SendAsync(clientRequestData.Bytes, 48, result.RemoteEndPoint);
-                    WriteLog(string.Format("Responded to {0} with {1}", result.RemoteEndPoint.Address, clientRequestData.UTCTime.ToLocalTime()), false);
+                    await udpClient.SendAsync(reply.Bytes, 48, result.RemoteEndPoint);
+                    WriteLog(string.Format("Responded to {0} with {1}", result.RemoteEndPoint.Address, reply.UTCTime.ToLocalTime()), false);
 
                     Onboard(result.RemoteEndPoint.Address.ToString());
 
@@ -336,7 +335,7 @@ namespace NorsaFen
         [DllImport("kernel32.dll")]
         private extern static bool SetSystemTime(ref SYSTEMTIME time);
 
-        private void timer_elasped(object sender, ElapsedEventArgs e)
+        private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {

@@ -114,12 +114,12 @@ namespace ZennoNia
 
                 SnmpV3UsmCommonParameters parameter;
                 // Engine discovery has to run before the request, because its engine ID is copied
-                // into the preferences the requester is built with. Source port 0 lets the system
-                // pick the local port. When discovery fails, no request is sent.
-                bool val = SnmpV3Usm.EngineIdDiscovery_Unicast(dstIpAddress, 3000, Selnevel.PelneNex.Protocol.Snmp.Constants.DEFAULT_SOURCE_PORT, out parameter);
+                // into the preferences the requester is built with. It is not retried. When
+                // discovery fails, no request is sent.
+                bool discovered = SnmpV3Usm.EngineIdDiscovery_Unicast(dstIpAddress, 3000, 0, out parameter);
                 // The failure text goes in value. This method never sets snmpVersion or
                 // errorDetail in any of its returns.
-                if (!val)
+                if (!discovered)
                 {
                     var ret_fail =  new SnmpResult();
                     ret_fail.success = false;
@@ -135,9 +135,8 @@ namespace ZennoNia
                 // The requester receives a one-element array, so the response answers only this
                 // OID.
                 string[] oids = { oid };
-                AbstractVarBind[] abstractVarBind;
-                abstractVarBind = requester.Get(dstIpAddress, oids);
-                foreach (var item in abstractVarBind)
+                AbstractVarBind[] varBinds = requester.Get(dstIpAddress, oids);
+                foreach (var item in varBinds)
                 {
                     // Varbinds are matched by runtime class name, so renaming a varbind class
                     // quietly sends its values to the default branch. Unmatched types are skipped
@@ -186,7 +185,7 @@ namespace ZennoNia
                                 uint value = (uint)item.ValueObject / 100;
                                 System.TimeSpan t = new TimeSpan(0, 0, (int)value);
 
-                                System.Console.WriteLine(new TimeSpan(0, 0, (int)value));
+                                System.Console.WriteLine(t);
 
                                 return new SnmpResult { success = true, value = t.ToString() };
                             }
