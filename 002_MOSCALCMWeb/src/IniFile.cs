@@ -38,7 +38,7 @@ namespace MOSCA_LCM_Web
         public string IniReadValue(string Filename, string Section, string Key)
         {
             System.Text.StringBuilder temp = new System.Text.StringBuilder(255);
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, Filename);
+            GetPrivateProfileString(Section, Key, "", temp, 255, Filename);
             return temp.ToString();
         }
 
