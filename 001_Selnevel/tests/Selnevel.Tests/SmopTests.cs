@@ -20,9 +20,9 @@ namespace Selnevel.Tests
             var response = new SmopResponse();
             response.Gets.Add(Requester("public").GetOne(Agent.Address, Agent.SysDescr, "descr"));
             response.Gets.Add(Requester("public").GetOne(Agent.Address, Agent.IpAdEntAddr, "ip"));
-            response.Sets.Add(Requester("private").SetOne(Agent.Address, Agent.Number, "number", 2, BitConverter.GetBytes(43), ref response));
+            response.Sets.Add(Requester("private").SetOne(Agent.Address, Agent.Number, "number", (int)Smi.Type.TYPE_INTEGER, BitConverter.GetBytes(43), ref response));
             var rows = Requester("public").WalkThrough(Agent.Address, new[] { Agent.Scalars });
-            Requester("private").SetOne(Agent.Address, Agent.Number, "number", 2, BitConverter.GetBytes(42), ref response);
+            Requester("private").SetOne(Agent.Address, Agent.Number, "number", (int)Smi.Type.TYPE_INTEGER, BitConverter.GetBytes(42), ref response);
 
             Assert.Equal(Agent.Description, response.GetOid("descr").GetValue());
             Assert.Equal("127.0.0.1", response.GetOid("ip").GetValueAsString());

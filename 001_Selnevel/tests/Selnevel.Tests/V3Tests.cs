@@ -14,7 +14,7 @@ namespace Selnevel.Tests
         private static SnmpV3Usm Usm(string i_user, Constants.AuthenticationHashAlgorithm i_hash, Constants.PrivacyAlgorithm i_privacy, string i_password = Agent.Password)
         {
             var password = Encoding.ASCII.GetBytes(i_password);
-            return new SnmpV3Usm(484, Constants.MsgFlags.ReportableAuthPriv, Encoding.ASCII.GetBytes(i_user), i_hash, password, i_privacy, password, new byte[0]);
+            return new SnmpV3Usm(Constants.DEFAULT_MSG_MAX_SIZE, Constants.MsgFlags.ReportableAuthPriv, Encoding.ASCII.GetBytes(i_user), i_hash, password, i_privacy, password, new byte[0]);
         }
 
         private static SnmpV3UsmCommonParameters Synchronize(SnmpV3Usm i_usm)
