@@ -292,13 +292,13 @@ namespace Selnevel.PelneNex.Protocol.Snmp
                 }
                 else
                 {
-                    o_value = "";
+                    o_value = PARSEFAILED_STRING;
                     return false;
                 }
             }
             else
             {
-                o_value = "";
+                o_value = PARSEFAILED_STRING;
                 return false;
             }
         }
@@ -353,13 +353,13 @@ namespace Selnevel.PelneNex.Protocol.Snmp
                 }
                 else
                 {
-                    o_value = "";
+                    o_value = PARSEFAILED_STRING;
                     return false;
                 }
             }
             else
             {
-                o_value = "";
+                o_value = PARSEFAILED_STRING;
                 return false;
             }
         }

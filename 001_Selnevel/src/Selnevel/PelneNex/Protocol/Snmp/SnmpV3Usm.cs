@@ -52,7 +52,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
         /// <param name="i_contextName">contextName of SnmpV3 message(byte length should be under 32 bytes, typically empty.)</param>
         /// <param name="i_isReportable">Response from the target device shall be sent back(yes:true/no:false)</param>
         public SnmpV3Usm(byte[] i_username, byte[] i_contextName, bool i_isReportable)
-            : this(484,
+            : this(Constants.DEFAULT_MSG_MAX_SIZE,
                 (i_isReportable) ? Constants.MsgFlags.ReportableNoAuthNoPriv : Constants.MsgFlags.NoReportableNoAuthNoPriv,
                 i_username,
                 Constants.AuthenticationHashAlgorithm.MD5, null,
@@ -149,7 +149,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
 			usmParams = SnmpV3UserBasedSecurityModel.GetProveInstance();
 
 			SnmpV3PlainFormatMessage plainMsg = new SnmpV3PlainFormatMessage(
-                createMsgId(MSGID_FOR_ENGINEID_DISCOVERY), 484,
+                createMsgId(MSGID_FOR_ENGINEID_DISCOVERY), Constants.DEFAULT_MSG_MAX_SIZE,
                 Message.Constants.MsgFlags.ReportableNoAuthNoPriv, Message.Constants.SecurityModel.UserbaseSecurityModel, usmParams.SecurityParameters, new byte[0], new byte[0]);
 
 			GetRequest getData = new GetRequest();
@@ -199,7 +199,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
             usmParams = SnmpV3UserBasedSecurityModel.GetProveInstance();
 
             SnmpV3PlainFormatMessage plainMsg = new SnmpV3PlainFormatMessage(
-                createMsgId(MSGID_FOR_ENGINEID_DISCOVERY), 484,
+                createMsgId(MSGID_FOR_ENGINEID_DISCOVERY), Constants.DEFAULT_MSG_MAX_SIZE,
                 Message.Constants.MsgFlags.ReportableNoAuthNoPriv, Message.Constants.SecurityModel.UserbaseSecurityModel, usmParams.SecurityParameters, new byte[0], new byte[0]);
 
             GetRequest getData = new GetRequest();
@@ -257,7 +257,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
 			usmParams = SnmpV3UserBasedSecurityModel.GetSynchronizeInstance(i_targetEngineId);
 
 			SnmpV3PlainFormatMessage plainMsg = new SnmpV3PlainFormatMessage(
-				createMsgId(MSGID_FOR_ENGINEID_DISCOVERY), 484,
+				createMsgId(MSGID_FOR_ENGINEID_DISCOVERY), Constants.DEFAULT_MSG_MAX_SIZE,
                 Message.Constants.MsgFlags.ReportableNoAuthNoPriv, Message.Constants.SecurityModel.UserbaseSecurityModel, usmParams.SecurityParameters, new byte[0], new byte[0]);
 
 			GetRequest getData = new GetRequest();
@@ -558,7 +558,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp
 				{
 					break;
 				}
-				else if ((int)snmpResponse.ErrorStatus != (int)Constants.SnmpErrorStatus.NoError)
+				else if (snmpResponse.ErrorStatus != Constants.SnmpErrorStatus.NoError)
 				{
 					break;
 				}
@@ -891,42 +891,42 @@ namespace Selnevel.PelneNex.Protocol.Snmp
                     // response with none of these OIDs keeps its original error status.
                     switch (snmpVarBind.OidString)
                     {
-                        case "1.3.6.1.6.3.15.1.1.1.0":
+                        case Constants.ERROR_OID_USMSTATSUNSUPPORTEDSECLEVELS:
                             realError = Constants.SnmpErrorStatus.usmStatsUnsupportedSecLevels;
                             break;
-                        case "1.3.6.1.6.3.15.1.1.2.0":
+                        case Constants.ERROR_OID_USMSTATSNOTINTIMEWINDOWS:
                             realError = Constants.SnmpErrorStatus.usmStatsNotInTimeWindows;
                             break;
-                        case "1.3.6.1.6.3.15.1.1.3.0":
+                        case Constants.ERROR_OID_USMSTATSUNKNOWNUSERNAMES:
                             realError = Constants.SnmpErrorStatus.usmStatsUnknownUserNames;
                             break;
-                        case "1.3.6.1.6.3.15.1.1.4.0":
+                        case Constants.ERROR_OID_USMSTATSUNKNOWNENGINEIDS:
                             realError = Constants.SnmpErrorStatus.usmStatsUnknownEngineIDs;
                             break;
-                        case "1.3.6.1.6.3.15.1.1.5.0":
+                        case Constants.ERROR_OID_USMSTATSWRONGDIGESTS:
                             realError = Constants.SnmpErrorStatus.usmStatsWrongDigests;
                             break;
-                        case "1.3.6.1.6.3.15.1.1.6.0":
+                        case Constants.ERROR_OID_USMSTATSDECRYPTIONERRORS:
                             realError = Constants.SnmpErrorStatus.usmStatsDecryptionErrors;
                             break;
                         // This entry has no instance suffix, so it matches only a varbind whose
                         // OID string is exactly this value.
-                        case "1.3.6.1.6.3.11.2.1":
+                        case Constants.ERROR_OID_SNMPMPDSTATS:
                             realError = Constants.SnmpErrorStatus.snmpMPDStats;
                             break;
-                        case "1.3.6.1.6.3.11.2.1.1.0":
+                        case Constants.ERROR_OID_SNMPUNKNOWNSECURITYMODELS:
                             realError = Constants.SnmpErrorStatus.snmpUnknownSecurityModels;
                             break;
-                        case "1.3.6.1.6.3.11.2.1.2.0":
+                        case Constants.ERROR_OID_SNMPINVALIDMSGS:
                             realError = Constants.SnmpErrorStatus.snmpInvalidMsgs;
                             break;
-                        case "1.3.6.1.6.3.11.2.1.3.0":
+                        case Constants.ERROR_OID_SNMPUNKNOWNPDUHANDLERS:
                             realError = Constants.SnmpErrorStatus.snmpUnknownPDUHandlers;
                             break;
-                        case "1.3.6.1.6.3.12.1.4.0":
+                        case Constants.ERROR_OID_SNMPUNAVAILABLECONTEXTS:
                             realError = Constants.SnmpErrorStatus.snmpUnavailableContexts;
                             break;
-                        case "1.3.6.1.6.3.12.1.5.0":
+                        case Constants.ERROR_OID_SNMPUNKNOWNCONTEXTS:
                             realError = Constants.SnmpErrorStatus.snmpUnknownContexts;
                             break;
                         default:

@@ -21,7 +21,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message
 		/// <summary>
 		/// SNMPバージョン番号を格納する変数。
 		/// </summary>
-		private const int m_snmpVersion = 3;
+		private const int m_snmpVersion = (int)Constants.SnmpVersion.V3;
 
 		/// <summary>
 		/// SNMPバージョン番号を表示するプロパティ。

@@ -56,12 +56,12 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Factory {
             if (data != null) {
 
                 // SNMPv1
-                if (data.Value == 0)
+                if (data.Value == (int)Constants.SnmpVersion.V1)
                 {
                     return new SnmpV1MessageFactory();
                 }
                 // SNMPv3
-                else if (data.Value == 3)
+                else if (data.Value == (int)Constants.SnmpVersion.V3)
                 {
                     return new SnmpV3MessageFactory();
                 }

@@ -30,7 +30,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Factory {
 
                 // The version is checked again here, so calling this factory directly with a
                 // non-v1 message fails with StructureException.
-                if (enumerator.Current is Integer && ( enumerator.Current as Integer ).Value == 0) {
+                if (enumerator.Current is Integer && ( enumerator.Current as Integer ).Value == (int)Constants.SnmpVersion.V1) {
 
                     enumerator.MoveNext();  // Community部へ
 

@@ -29,7 +29,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Factory {
                 enumerator.MoveNext();  // Version部へ移動
 
                 // SNMP Version3であること
-                if( enumerator.Current is Integer && ( enumerator.Current as Integer ).Value == 3 ) {
+                if( enumerator.Current is Integer && ( enumerator.Current as Integer ).Value == (int)Constants.SnmpVersion.V3 ) {
                     // The header Sequence must contain, in order, msgID, msgMaxSize, msgFlags,
                     // securityModel, each with the type checked below.
                     enumerator.MoveNext();  // HeaderData部へ
