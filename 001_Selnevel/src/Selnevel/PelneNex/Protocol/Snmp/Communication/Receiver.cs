@@ -87,7 +87,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Communication
                 m_udpClient.ExclusiveAddressUse = false;
                 // Reuse options only take effect when set before Bind.
                 m_udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                m_udpClient.Client.Bind(new IPEndPoint(GetBindAddress(), (int)m_srcPort));
+                m_udpClient.Client.Bind(new IPEndPoint(GetBindAddress(), m_srcPort));
                 // Reads back the real port, so a requested 0 becomes the system-assigned one, e.g.
                 // 0 becomes 50123, and SourcePort then returns 50123.
                 m_srcPort = ((IPEndPoint)m_udpClient.Client.LocalEndPoint).Port;

@@ -38,17 +38,17 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message
         /// The community bytes are copied, so later changes to the caller's array do not alter the
         /// message.
         /// </summary>
-        public SnmpV1Message(byte[] i_communty)
+        public SnmpV1Message(byte[] i_community)
         {
-            if (i_communty == null)
+            if (i_community == null)
             {
                 throw new ArgumentNullException();
             }
-            this.m_community = (byte[])i_communty.Clone();
+            this.m_community = (byte[])i_community.Clone();
         }
 
-        public SnmpV1Message(string i_communty, Encoding i_encoding)
-            : this(i_encoding.GetBytes(i_communty))
+        public SnmpV1Message(string i_community, Encoding i_encoding)
+            : this(i_encoding.GetBytes(i_community))
         { }
 
         public void RegisterPdu(AbstractPdus i_pdu)
@@ -102,12 +102,12 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message
         public ITlvComponent ToTlv()
         {
             Sequence sq = new Sequence();
-            Tlv.Integer iScnmpVersion = new Tlv.Integer(m_snmpVersion);
+            Tlv.Integer version = new Tlv.Integer(m_snmpVersion);
             Tlv.OctetString community = new Tlv.OctetString(m_community);
 
             ITlvComponent pdu = this.Pdu.ToTlv();
 
-            sq.Add(iScnmpVersion);
+            sq.Add(version);
             sq.Add(community);
             sq.Add(pdu);
 

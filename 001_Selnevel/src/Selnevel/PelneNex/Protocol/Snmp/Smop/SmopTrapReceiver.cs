@@ -22,8 +22,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
 
         private string[] _convert(uint[] i_data) {
             var result = new System.Collections.Generic.List<string>();
-            foreach (uint i_d in i_data) {
-                result.Add(Convert.ToString(i_d));
+            foreach (uint arc in i_data) {
+                result.Add(Convert.ToString(arc));
             }
             return result.ToArray();
         }
@@ -130,7 +130,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
         /// Returns 0 when the OID has no parts, which is indistinguishable from a real trailing 0.
         /// </summary>
         public static uint GetLastOid(string i_oid) {
-            var tmp = SnmpRequester.StringOidToUnitOid(i_oid);
+            var tmp = SnmpRequester.StringOidToUintOid(i_oid);
             int l = tmp.Length;
             if (l > 0) return tmp[l - 1];
             return 0;
@@ -140,7 +140,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop {
         /// Returns 0 when the OID has fewer than two parts.
         /// </summary>
         public static uint GetLastSecondOid(string i_oid) {
-            var tmp = SnmpRequester.StringOidToUnitOid(i_oid);
+            var tmp = SnmpRequester.StringOidToUintOid(i_oid);
             int l = tmp.Length;
             if (l > 1) return tmp[l - 2];
             return 0;

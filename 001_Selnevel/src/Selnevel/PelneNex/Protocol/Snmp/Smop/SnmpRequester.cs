@@ -33,7 +33,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             var request = new GetRequest();
             // Every OID string is parsed before anything is sent, so one malformed OID stops the
             // whole request.
-            uint[][] oids = StringOidsToUnitOids(i_oids);
+            uint[][] oids = StringOidsToUintOids(i_oids);
 
             GetResponse response = GetTemplate(i_target, request, oids);
             if (response != null && response.ErrorStatus == ErrorStatus.NoError)
@@ -51,7 +51,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         public async System.Threading.Tasks.Task<AbstractVarBind[]> GetAsync(IPAddress i_target, string[] i_oids)
         {
             var request = new GetRequest();
-            uint[][] oids = StringOidsToUnitOids(i_oids);
+            uint[][] oids = StringOidsToUintOids(i_oids);
 
             GetResponse response = await GetTemplateAsync(i_target, request, oids);
             if (response != null && response.ErrorStatus == ErrorStatus.NoError)
@@ -71,7 +71,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         public ResponseOid GetOne(IPAddress i_target, string i_oid, string i_name)
         {
             var request = new GetRequest();
-            uint[][] oids = StringOidsToUnitOids(new string[] { i_oid });
+            uint[][] oids = StringOidsToUintOids(new string[] { i_oid });
 
             GetResponse response = GetTemplate(i_target, request, oids);
             if (response != null)
@@ -84,9 +84,9 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 }
                 else if (ErrorStatus.NoSuchName == response.ErrorStatus)
                 {
-                    // A missing object gets -1 in the third argument, setting it apart from other
-                    // errors, which get 0.
-                    return new ResponseOid(i_name, i_oid, -1, null, (SmopResponse.ErrorStatus)response.ErrorStatus); // -1 no an access error
+                    // A missing object gets TypeOfNoSuchName in the third argument, setting it apart
+                    // from other errors, which get 0.
+                    return new ResponseOid(i_name, i_oid, ResponseOid.TypeOfNoSuchName, null, (SmopResponse.ErrorStatus)response.ErrorStatus);
                 }
                 else
                 {
@@ -106,7 +106,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         public async System.Threading.Tasks.Task<ResponseOid> GetOneAsync(IPAddress i_target, string i_oid, string i_name)
         {
             var request = new GetRequest();
-            uint[][] oids = StringOidsToUnitOids(new string[] { i_oid });
+            uint[][] oids = StringOidsToUintOids(new string[] { i_oid });
 
             GetResponse response = await GetTemplateAsync(i_target, request, oids);
             if (response != null)
@@ -118,7 +118,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 }
                 else if (ErrorStatus.NoSuchName == response.ErrorStatus)
                 {
-                    return new ResponseOid(i_name, i_oid, -1, null, (SmopResponse.ErrorStatus)response.ErrorStatus); // -1 no an access error
+                    return new ResponseOid(i_name, i_oid, ResponseOid.TypeOfNoSuchName, null, (SmopResponse.ErrorStatus)response.ErrorStatus);
                 }
                 else
                 {
@@ -140,7 +140,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         public AbstractVarBind[] Set(IPAddress i_target, string[] i_oids, string[] i_types, byte[][] i_data, ref SmopResponse o_response)
         {
             var request = new SetRequest();
-            uint[][] oids = StringOidsToUnitOids(i_oids);
+            uint[][] oids = StringOidsToUintOids(i_oids);
             // Types arrive as decimal strings; a non-numeric entry makes int.Parse throw before
             // the request is sent.
             int[] types = Array.ConvertAll(i_types, value => int.Parse(value));
@@ -173,7 +173,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         public ResponseOid SetOne(IPAddress i_target, string i_oid, string i_name, int i_type, byte[] i_data, ref SmopResponse o_response)
         {
             var request = new SetRequest();
-            uint[][] oids = StringOidsToUnitOids(new string[] { i_oid });
+            uint[][] oids = StringOidsToUintOids(new string[] { i_oid });
             var types = new int[] { i_type };
             var data = new byte[][] { i_data };
 
@@ -202,7 +202,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// <returns></returns>
         public AbstractVarBind[][] Walk(IPAddress i_target, string[] i_oids)
         {
-            uint[][] oids = StringOidsToUnitOids(i_oids);
+            uint[][] oids = StringOidsToUintOids(i_oids);
             return walk(i_target, oids);
         }
 
@@ -214,7 +214,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// <returns></returns>
         public async System.Threading.Tasks.Task<AbstractVarBind[][]> WalkAsync(IPAddress i_target, string[] i_oids)
         {
-            uint[][] oids = StringOidsToUnitOids(i_oids);
+            uint[][] oids = StringOidsToUintOids(i_oids);
             return await walkAsync(i_target, oids);
         }
 
@@ -394,7 +394,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
 					case SnmpSetRequest.VarBindType.INTEGER:
 						// Reads the first 4 bytes in machine byte order, little-endian on the
 						// usual .NET platforms; data shorter than 4 bytes throws.
-						io_request.AddVarBind(new Integer(oid, (int)BitConverter.ToInt32(data, 0)));
+						io_request.AddVarBind(new Integer(oid, BitConverter.ToInt32(data, 0)));
 						break;
 
 					case SnmpSetRequest.VarBindType.OCTETSTRING:
@@ -414,11 +414,11 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
 						break;
 
 					case SnmpSetRequest.VarBindType.COUNTER32:
-						io_request.AddVarBind(new Counter32(oid, (uint)BitConverter.ToUInt32(data, 0)));
+						io_request.AddVarBind(new Counter32(oid, BitConverter.ToUInt32(data, 0)));
 						break;
 
 					case SnmpSetRequest.VarBindType.GAUGE32:
-						io_request.AddVarBind(new Gauge32(oid, (uint)BitConverter.ToUInt32(data, 0)));
+						io_request.AddVarBind(new Gauge32(oid, BitConverter.ToUInt32(data, 0)));
 						break;
 
 					case SnmpSetRequest.VarBindType.TIMETICKS:
@@ -446,7 +446,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// <returns>AbstractVarBind[]</returns>
         public AbstractVarBind[][] WalkThrough(IPAddress i_target, string[] i_oids)
 		{
-			uint[][] oids = StringOidsToUnitOids(i_oids);
+			uint[][] oids = StringOidsToUintOids(i_oids);
 			var results = new List<AbstractVarBind[]>();
 
 			var request = new GetNextRequest();
@@ -473,7 +473,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// <returns>AbstractVarBind[]</returns>
         public async System.Threading.Tasks.Task<AbstractVarBind[][]> WalkThroughAsync(IPAddress i_target, string[] i_oids)
         {
-            uint[][] oids = StringOidsToUnitOids(i_oids);
+            uint[][] oids = StringOidsToUintOids(i_oids);
             var results = new List<AbstractVarBind[]>();
 
             var request = new GetNextRequest();
@@ -495,7 +495,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// <returns></returns>
         public AbstractVarBind[] GetNext(IPAddress i_target, string[] i_oids)
 		{
-			uint[][] oids = StringOidsToUnitOids(i_oids);
+			uint[][] oids = StringOidsToUintOids(i_oids);
 
 			var request = new GetNextRequest();
 			GetResponse response = GetTemplate(i_target, request, oids);
@@ -517,7 +517,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// </summary>
         public async System.Threading.Tasks.Task<AbstractVarBind[]> GetNextAsync(IPAddress i_target, string[] i_oids)
         {
-            uint[][] oids = StringOidsToUnitOids(i_oids);
+            uint[][] oids = StringOidsToUintOids(i_oids);
 
             var request = new GetNextRequest();
             GetResponse response = await GetTemplateAsync(i_target, request, oids);
@@ -558,12 +558,12 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
 			return new KeyValuePair<uint[][], AbstractVarBind[]>(validOids.ToArray(), validVarBinds.ToArray());
 		}
 
-		internal static uint[][] StringOidsToUnitOids(string[] i_oids)
+		internal static uint[][] StringOidsToUintOids(string[] i_oids)
         {
-            return (from s in i_oids select StringOidToUnitOid(s)).ToArray<uint[]>();
+            return (from s in i_oids select StringOidToUintOid(s)).ToArray<uint[]>();
         }
 
-        internal static uint[] StringOidToUnitOid(string i_oid)
+        internal static uint[] StringOidToUintOid(string i_oid)
         {
             uint[] oid;
             Utility.StringOidToUintArray(i_oid, out oid);
@@ -617,8 +617,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         internal static uint GetMaxIndex(uint[][] i_oids)
         {
             // Max throws on an empty list, so callers must pass at least one OID.
-            var max = (from o in i_oids select o[o.Length - 1]).Max();
-            return max;
+            return (from o in i_oids select o[o.Length - 1]).Max();
         }
     }
 }

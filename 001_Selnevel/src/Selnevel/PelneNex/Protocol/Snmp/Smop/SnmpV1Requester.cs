@@ -99,10 +99,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// </summary>
         private GetResponse getUsing(IPAddress i_target, AbstractPdu i_request, string i_community)
         {
-            var genreratedMsg = new SnmpV1Message(i_community, Encoding.UTF8);
+            var generatedMsg = new SnmpV1Message(i_community, Encoding.UTF8);
 
-            genreratedMsg.RegisterPdu(i_request);
-            var receivedMsg = sendUnicast(i_target, genreratedMsg);
+            generatedMsg.RegisterPdu(i_request);
+            var receivedMsg = sendUnicast(i_target, generatedMsg);
 
             if (receivedMsg == null)
                 return null;
@@ -113,10 +113,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
 
         private async Task<GetResponse> getUsingAsync(IPAddress i_target, AbstractPdu i_request, string i_community)
         {
-            var genreratedMsg = new SnmpV1Message(i_community, Encoding.UTF8);
+            var generatedMsg = new SnmpV1Message(i_community, Encoding.UTF8);
 
-            genreratedMsg.RegisterPdu(i_request);
-            var receivedMsg = await sendUnicastAsync(i_target, genreratedMsg);
+            generatedMsg.RegisterPdu(i_request);
+            var receivedMsg = await sendUnicastAsync(i_target, generatedMsg);
 
             if (receivedMsg == null)
                 return null;
@@ -135,7 +135,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] buf = new Unicast().SendMessage(0, 161, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
+                byte[] buf = new Unicast().SendMessage(Constants.DEFAULT_SOURCE_PORT, Constants.SNMP_PORT, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
 
                 if (buf == null)
                     return received;
@@ -157,7 +157,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] buf = await new Unicast().SendMessageAsync(0, 161, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
+                byte[] buf = await new Unicast().SendMessageAsync(Constants.DEFAULT_SOURCE_PORT, Constants.SNMP_PORT, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
 
                 if (buf == null)
                     return received;
@@ -165,7 +165,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                     return received;
 
                 SnmpMessageFactory messageFactory = new SnmpMessageFactory();
-                received = (ISnmpMessage)messageFactory.Create(buf);
+                received = messageFactory.Create(buf);
 
                 return received;
             }
@@ -215,10 +215,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// </summary>
         private GetResponse setUsing(IPAddress i_target, AbstractPdu i_request, string i_community)
         {
-            var genreratedMsg = new SnmpV1Message(i_community, Encoding.UTF8);
+            var generatedMsg = new SnmpV1Message(i_community, Encoding.UTF8);
 
-            genreratedMsg.RegisterPdu(i_request);
-            var receivedMsg = sendUnicast(i_target, genreratedMsg);
+            generatedMsg.RegisterPdu(i_request);
+            var receivedMsg = sendUnicast(i_target, generatedMsg);
 
             if (receivedMsg == null)
                 return null;

@@ -118,10 +118,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 (SnmpV3UserBasedSecurityModel.PrivacyAlgorithm)i_param.ToPrivacyAlgorithm(), UTF8Encoding.UTF8.GetBytes(i_param.PrivacyPassword));
 
             // The message ID is seeded from the first four bytes of the engine ID, so an engine ID
-            // shorter than four bytes makes BitConverter throw. 484 is the advertised maximum
-            // size, the same as SnmpV1Message.MAX_BINARY_LENGTH.
+            // shorter than four bytes makes BitConverter throw. The advertised maximum
+            // size is 484, the same as SnmpV1Message.MAX_BINARY_LENGTH.
             var generatedMessage = new SnmpV3PlainFormatMessage(
-                SnmpV3Usm.CreateMsgId(BitConverter.ToInt32(param.EngineId, 0)), 484,
+                SnmpV3Usm.CreateMsgId(BitConverter.ToInt32(param.EngineId, 0)), Constants.DEFAULT_MSG_MAX_SIZE,
                 (Message.Constants.MsgFlags)i_param.SecurityLV, Message.Constants.SecurityModel.UserbaseSecurityModel,
                 usm.SecurityParameters, param.EngineId, UTF8Encoding.UTF8.GetBytes(i_param.ContextName));
             generatedMessage.RegisterPdu(i_request);
@@ -133,16 +133,16 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
         /// </summary>
         private SnmpV3UsmCommonParameters MakeCommonParameters(IPAddress i_target, SnmpV3Parameters i_param)
         {
-            SnmpV3UsmCommonParameters param_o;
+            SnmpV3UsmCommonParameters commonParams;
             // Discovery runs only while no engine ID is stored. After that, the stored engine ID
             // is reused for every request through these preferences.
             if (m_snmpPreferences.EngineID == null)
             {
-                var queryOK = SnmpV3Usm.EngineIdDiscovery_Unicast(i_target, i_param.Timeout, 0, out param_o);
+                var queryOK = SnmpV3Usm.EngineIdDiscovery_Unicast(i_target, i_param.Timeout, 0, out commonParams);
                 if (!queryOK)
                     return null;
 
-                m_snmpPreferences.EngineID = param_o.EngineId;
+                m_snmpPreferences.EngineID = commonParams.EngineId;
             }
 
             var usmParam = new SnmpV3Usm(0, (Constants.MsgFlags)i_param.SecurityLV,
@@ -152,11 +152,11 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
 
             // Synchronisation runs on every call so that boots and time are fresh. It uses the
             // stored engine ID.
-            var syncQueryOk = usmParam.Synchronization_SetParam(i_target, m_snmpPreferences.EngineID, i_param.Timeout, 0, out param_o);
+            var syncQueryOk = usmParam.Synchronization_SetParam(i_target, m_snmpPreferences.EngineID, i_param.Timeout, 0, out commonParams);
             if (!syncQueryOk)
                 return null;
 
-            return param_o;
+            return commonParams;
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] buf = new Unicast().SendMessage(0, 161, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
+                byte[] buf = new Unicast().SendMessage(Constants.DEFAULT_SOURCE_PORT, Constants.SNMP_PORT, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
 
                 if (buf == null)
                     return received;
@@ -189,7 +189,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
             ISnmpMessage received = null;
             try
             {
-                byte[] buf = await new Unicast().SendMessageAsync(0, 161, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
+                byte[] buf = await new Unicast().SendMessageAsync(Constants.DEFAULT_SOURCE_PORT, Constants.SNMP_PORT, i_target, i_message.ToByteArray(), m_snmpParameters.Timeout, 0);
 
                 if (buf == null)
                     return received;
@@ -197,7 +197,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                     return received;
 
                 SnmpMessageFactory messageFactory = new SnmpMessageFactory();
-                received = (ISnmpMessage)messageFactory.Create(buf);
+                received = messageFactory.Create(buf);
 
                 return received;
             }

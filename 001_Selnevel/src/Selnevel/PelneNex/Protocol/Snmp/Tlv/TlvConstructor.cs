@@ -880,7 +880,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
         /// </summary>
         private uint DecodeSubObjectIdentifire(byte[] i_target, uint i_offset, uint i_count, out uint o_subOidLength)
         {
-            uint m_decodedSubOid = 0;
+            uint decodedSubOid = 0;
             o_subOidLength = 0;
 
             uint offset = 0;
@@ -891,10 +891,10 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
                 o_subOidLength++;
                 // Before shifting left by 7 bits, the value must fit in 25 bits. A larger value
                 // would lose high bits, so an OverflowException is thrown instead.
-                if (m_decodedSubOid <= (0xFFFFFFFF >> 7))
+                if (decodedSubOid <= (0xFFFFFFFF >> 7))
                 {
-                    m_decodedSubOid <<= 7;
-                    m_decodedSubOid += i_target[i_offset + offset] & 0x7fu;
+                    decodedSubOid <<= 7;
+                    decodedSubOid += i_target[i_offset + offset] & 0x7fu;
                     if ((i_target[i_offset + offset] & 0x80) == 0)
                     {
                         break;
@@ -907,7 +907,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
                 offset++;
             }
 
-            return m_decodedSubOid;
+            return decodedSubOid;
         }
 
         private byte[] ValueToByteArray()
@@ -944,9 +944,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Tlv
                 buf.AddRange(rest);
             }
 
-            var bFirst = new byte[buf.Count];
-            buf.CopyTo(bFirst, 0);
-            return bFirst;
+            return buf.ToArray();
         }
     }
 

@@ -105,7 +105,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu {
 				this.m_nonRepeaters,
 				this.m_maxRepititions,
 				new List<AbstractVarBind>(
-					(AbstractVarBind[])(this.GetVarBindList())
+					this.GetVarBindList()
 				)
 			);
 		}

@@ -48,7 +48,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu {
 				this.ErrorStatus,
 				this.ErrorIndex,
 				new List<AbstractVarBind>(
-					(AbstractVarBind[])(this.GetVarBindList())
+					this.GetVarBindList()
 				)
 			);
 		}

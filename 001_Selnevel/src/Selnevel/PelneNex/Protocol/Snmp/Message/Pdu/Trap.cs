@@ -91,7 +91,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Pdu {
 				this.m_specificTrap,
 				this.m_timeStamp,
 				new List<AbstractVarBind>(
-					(AbstractVarBind[])(this.GetVarBindList())
+					this.GetVarBindList()
 				)
 			);
 		}

@@ -38,12 +38,12 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         /// <remarks>
         /// SNMPv2cと同じフォーマット。
         /// </remarks>
-		private AbstractPdus m_data_in_snmpV2cFromat;
+		private AbstractPdus m_data;
 
 		/// <summary>
 		/// ScopedPduの中のData部分を表現するプロパティ。
 		/// </summary>
-		public AbstractPdus Data { get { return (AbstractPdus)m_data_in_snmpV2cFromat.Clone(); } }
+		public AbstractPdus Data { get { return (AbstractPdus)m_data.Clone(); } }
 
         /// <summary>
         /// フィールドPDU付きコンストラクタ。
@@ -72,7 +72,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
             // affecting this scoped PDU.
             m_contextEngineId = (byte[])i_contextEngineId.Clone();
             m_contextName = (byte[])i_contextName.Clone();
-            m_data_in_snmpV2cFromat = (AbstractPdus)i_pdu.Clone();
+            m_data = (AbstractPdus)i_pdu.Clone();
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
 						// partway through leaves no partly filled object behind.
 						m_contextEngineId = (byte[])l_contextEngineID.Clone();
 						m_contextName = (byte[])l_contextName.Clone();
-						m_data_in_snmpV2cFromat = (AbstractPdus)l_pdu.Clone();
+						m_data = (AbstractPdus)l_pdu.Clone();
 
 						return;
 					}
@@ -134,7 +134,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         {
             // The parts are cloned here and again in the constructor, so the copy is fully
             // independent.
-            return new ScopedPdu((byte[])m_contextEngineId.Clone(), (byte[])m_contextName.Clone(), (AbstractPdus)m_data_in_snmpV2cFromat.Clone());
+            return new ScopedPdu((byte[])m_contextEngineId.Clone(), (byte[])m_contextName.Clone(), (AbstractPdus)m_data.Clone());
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
             // contextName
             OctetString l_octetStringContextName = new OctetString(m_contextName);
             // pdu
-            ITlvComponent l_tlvPdu = m_data_in_snmpV2cFromat.ToTlv();
+            ITlvComponent l_tlvPdu = m_data.ToTlv();
 
             // The order is contextEngineID, contextName, then data, as the ScopedPDU sequence
             // requires. The parsing constructor reads them in this same order.

@@ -429,8 +429,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         {
             var flags = i_v3PlainFormatMessage.MsgFlags;
 
-            bool authFlag = (int)(Message.Constants.MsgFlags.AUTH & flags) != 0;
-            bool privacyFlag = (int)(Message.Constants.MsgFlags.PRIV & flags) != 0;
+            bool authFlag = (Message.Constants.MsgFlags.AUTH & flags) != 0;
+            bool privacyFlag = (Message.Constants.MsgFlags.PRIV & flags) != 0;
 
             if
             (
@@ -531,8 +531,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
         {
             var flags = i_v3CommunicationFormatMessage.MsgFlags;
 
-            bool authFlag = (int)(Message.Constants.MsgFlags.AUTH & flags) != 0;
-            bool privacyFlag = (int)(Message.Constants.MsgFlags.PRIV & flags) != 0;
+            bool authFlag = (Message.Constants.MsgFlags.AUTH & flags) != 0;
+            bool privacyFlag = (Message.Constants.MsgFlags.PRIV & flags) != 0;
 
             // If the authentication flag is set and the authentication key is null
             // or
@@ -675,7 +675,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
 
         private ITlvComponent toTlvWithAuthenticationAndPrivacyParameters(byte[] i_authenticationParameters, byte[] i_privacyParameters)
         {
-            Sequence _temporaryPrimitive = new Sequence();
+            Sequence usmSecurityParameters = new Sequence();
 
             OctetString msgAuthoritativeEngineId = new OctetString((byte[])this.m_msgAuthoritativeEngineID.Clone());
             Integer msgAuthoritativeEngineBoots = new Integer(this.m_msgAuthoritativeEngineBoots);
@@ -684,13 +684,13 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security
             OctetString _msgAuthenticationParameters = new OctetString((byte[])i_authenticationParameters.Clone());
             OctetString _msgPrivacyParameters = new OctetString((byte[])i_privacyParameters.Clone());
 
-            _temporaryPrimitive.Add(msgAuthoritativeEngineId);
-            _temporaryPrimitive.Add(msgAuthoritativeEngineBoots);
-            _temporaryPrimitive.Add(msgAuthoritativeEngineTime);
-            _temporaryPrimitive.Add(_msgUserName);
-            _temporaryPrimitive.Add(_msgAuthenticationParameters);
-            _temporaryPrimitive.Add(_msgPrivacyParameters);
-            return _temporaryPrimitive;
+            usmSecurityParameters.Add(msgAuthoritativeEngineId);
+            usmSecurityParameters.Add(msgAuthoritativeEngineBoots);
+            usmSecurityParameters.Add(msgAuthoritativeEngineTime);
+            usmSecurityParameters.Add(_msgUserName);
+            usmSecurityParameters.Add(_msgAuthenticationParameters);
+            usmSecurityParameters.Add(_msgPrivacyParameters);
+            return usmSecurityParameters;
         }
     }
 }

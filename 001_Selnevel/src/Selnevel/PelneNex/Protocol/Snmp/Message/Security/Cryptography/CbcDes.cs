@@ -147,9 +147,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Cryptography
             _desCryptoInstance.Key = createSecretKey(i_localPrivacyPassword);
             _desCryptoInstance.IV = createInitialVector(i_localPrivacyPassword, i_salt);
 
-            var result = _desCryptoInstance.CreateEncryptor().TransformFinalBlock(i_source, 0, i_source.Length);
-            
-            return result;
+            return _desCryptoInstance.CreateEncryptor().TransformFinalBlock(i_source, 0, i_source.Length);
         }
 
 
@@ -207,9 +205,7 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Cryptography
             _desCryptoInstance.Key = createSecretKey(i_localPrivacyPassword);
             _desCryptoInstance.IV = createInitialVector(i_localPrivacyPassword, i_salt);
 
-            var result = _desCryptoInstance.CreateDecryptor().TransformFinalBlock(i_source, 0, i_source.Length);
-
-            return result;
+            return _desCryptoInstance.CreateDecryptor().TransformFinalBlock(i_source, 0, i_source.Length);
         }
 
         /// <summary>

@@ -143,9 +143,9 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Cryptography {
             Byte[] ret = new Byte[i_source.Length];
 
             // 1.暗号器を使用して入力文字列のデータを変形させ、出力バッファーに書き込みます。
-            Byte[] hogehoge = encryptor.TransformFinalBlock(i_source, 0, i_source.Length);
+            Byte[] encrypted = encryptor.TransformFinalBlock(i_source, 0, i_source.Length);
             for (Int32 idx = 0; idx < i_source.Length; ++idx) {
-                ret[idx] = hogehoge[idx];
+                ret[idx] = encrypted[idx];
             }
 
             return ret;
@@ -210,30 +210,30 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Cryptography {
             Byte[] ret = new Byte[i_source.Length];
             // Full 16-byte blocks are decrypted first, then the tail, e.g. 37 bytes gives 2 blocks
             // and 5 leftover bytes.
-            Int32 roopCount = i_source.Length / 16;
-            Int32 nokori = i_source.Length % 16;
+            Int32 blockCount = i_source.Length / BLOCK_LENGTH;
+            Int32 remainder = i_source.Length % BLOCK_LENGTH;
 
             // ブロック（16byte）毎に復号を行う。
-            for(Int32 roopIndex = 0; roopIndex < roopCount; ++roopIndex) {
+            for(Int32 blockIndex = 0; blockIndex < blockCount; ++blockIndex) {
                 // The same decryptor is reused for every block, so the CFB feedback chain carries
                 // across blocks in order.
-                decryptor.TransformBlock(i_source, roopIndex * 16, 16, ret, roopIndex * 16);
+                decryptor.TransformBlock(i_source, blockIndex * BLOCK_LENGTH, BLOCK_LENGTH, ret, blockIndex * BLOCK_LENGTH);
             }
 
             // 残りのバイト列の復号を行う。
-            Byte[] remainInputBuffer = new Byte[16];
+            Byte[] remainInputBuffer = new Byte[BLOCK_LENGTH];
             for(Int32 remainIndex = 0; remainIndex < remainInputBuffer.Length; ++remainIndex) {
-                remainInputBuffer[remainIndex] = (Byte)0;
+                remainInputBuffer[remainIndex] = 0;
             }
-            for(Int32 remainIndex = 0; remainIndex < nokori; ++remainIndex) {
-                remainInputBuffer[remainIndex] = i_source[(Int32)remainIndex + (Int32)roopCount * 16];
+            for(Int32 remainIndex = 0; remainIndex < remainder; ++remainIndex) {
+                remainInputBuffer[remainIndex] = i_source[remainIndex + blockCount * BLOCK_LENGTH];
             }
-            // 同期モードがCFBの場合、nokoriのサイズを１６で指定すると
+            // 同期モードがCFBの場合、remainderのサイズを１６で指定すると
             // 内部でInvalidOperationExceptionがスローされるため、
             // 固定で１６を指定する。
-            Byte[] remainDst = decryptor.TransformFinalBlock(remainInputBuffer, 0, 16);
-            for(Int32 remainIndex = 0; remainIndex < nokori; ++remainIndex) {
-                ret[(Int32)remainIndex + (Int32)roopCount * 16] = remainDst[remainIndex];
+            Byte[] remainDst = decryptor.TransformFinalBlock(remainInputBuffer, 0, BLOCK_LENGTH);
+            for(Int32 remainIndex = 0; remainIndex < remainder; ++remainIndex) {
+                ret[remainIndex + blockCount * BLOCK_LENGTH] = remainDst[remainIndex];
             }
 
             return ret;
@@ -250,8 +250,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Cryptography {
         private Byte[] createSecretKey(Byte[] i_localPrivacyPassword) {
             // The key is simply the first 16 bytes of the localized privacy key.
             Byte[] ret = new Byte[KEY_LENGTH];
-            for(Int32 roopIndex = 0; roopIndex < KEY_LENGTH; ++roopIndex) {
-                ret[roopIndex] = i_localPrivacyPassword[roopIndex];
+            for(Int32 idx = 0; idx < KEY_LENGTH; ++idx) {
+                ret[idx] = i_localPrivacyPassword[idx];
             }
             return ret;
         }
@@ -274,15 +274,15 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Cryptography {
             // 0-3.
             Byte[] engineBoots = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(i_engineBoots));
             Byte[] engineTime = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(i_engineTime));
-            for(Int32 roopIndex = 0; roopIndex < engineBoots.Length; ++roopIndex) {
-                ret[roopIndex] = engineBoots[roopIndex];
+            for(Int32 idx = 0; idx < engineBoots.Length; ++idx) {
+                ret[idx] = engineBoots[idx];
             }
-            for(Int32 roopIndex = 0; roopIndex < engineTime.Length; ++roopIndex) {
-                ret[roopIndex + engineBoots.Length] = engineTime[roopIndex];
+            for(Int32 idx = 0; idx < engineTime.Length; ++idx) {
+                ret[idx + engineBoots.Length] = engineTime[idx];
             }
             // The salt fills IV bytes 8-15 unchanged.
-            for(Int32 roopIndex = 0; roopIndex < i_salt.Length; ++roopIndex) {
-                ret[roopIndex + engineBoots.Length + engineTime.Length] = i_salt[roopIndex];
+            for(Int32 idx = 0; idx < i_salt.Length; ++idx) {
+                ret[idx + engineBoots.Length + engineTime.Length] = i_salt[idx];
             }
 
             return ret;

@@ -73,11 +73,9 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Message.Security.Digest
 
             while (count < this.IterationCount)
             {
-                var ope = workingSpace;
-
                 for (int i = 0; i < this.BlockSize; ++i)
                 {
-                    ope[i] = i_password[passwordOffset++ % passwordLength];
+                    workingSpace[i] = i_password[passwordOffset++ % passwordLength];
                 }
 
                 algorithm.TransformBlock(workingSpace, 0, this.BlockSize, block, 0);
