@@ -118,8 +118,8 @@ namespace Selnevel.PelneNex.Protocol.Snmp.Smop
                 (SnmpV3UserBasedSecurityModel.PrivacyAlgorithm)i_param.ToPrivacyAlgorithm(), UTF8Encoding.UTF8.GetBytes(i_param.PrivacyPassword));
 
             // The message ID is seeded from the first four bytes of the engine ID, so an engine ID
-            // shorter than four bytes makes BitConverter throw. The advertised maximum
-            // size is 484, the same as SnmpV1Message.MAX_BINARY_LENGTH.
+            // shorter than four bytes makes BitConverter throw. The advertised maximum size is 484,
+            // the same as SnmpV1Message.MAX_BINARY_LENGTH.
             var generatedMessage = new SnmpV3PlainFormatMessage(
                 SnmpV3Usm.CreateMsgId(BitConverter.ToInt32(param.EngineId, 0)), Constants.DEFAULT_MSG_MAX_SIZE,
                 (Message.Constants.MsgFlags)i_param.SecurityLV, Message.Constants.SecurityModel.UserbaseSecurityModel,
